@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Challenger
+{
+    public class CustomButton : Button
+    {
+        public string Name { get; set; }
+    }
+}

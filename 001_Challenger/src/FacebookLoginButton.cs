@@ -1,0 +1,9 @@
+namespace Challenger
+{
+    public class FacebookLoginButton : CustomButton
+    {
+        public FacebookLoginButton()
+        {
+        }
+    }
+}

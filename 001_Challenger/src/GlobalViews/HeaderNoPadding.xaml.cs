@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Challenger.GlobalViews
+{
+    public partial class HeaderNoPadding : Grid
+    {
+        public HeaderNoPadding()
+        {
+            InitializeComponent();
+        }
+    }
+}
