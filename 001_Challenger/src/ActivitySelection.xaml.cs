@@ -41,7 +41,7 @@ namespace Challenger
 		Label _lblDistance;
 		Label _lblPace;
 		Label _lblDuration;
-		Switch _NYCMarathonBannerFlag;
+		Xamarin.Forms.Switch _NYCMarathonBannerFlag;
 
 		User _CUser;
 		Training _MyTr = null;

@@ -1311,17 +1311,17 @@ namespace Challenger
                 g1.RowSpacing = 0;
                 g1.BackgroundColor = Color.FromRgb(255, 0, 1);
 
-                g1.RowDefinitions.Add(new RowDefinition { Height = new GridLength { GridUnitType = GridUnitType.Absolute, Value = 36 } });
+                g1.RowDefinitions.Add(new RowDefinition { Height = new GridLength(36, GridUnitType.Absolute) });
 
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 40 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
 
                 Grid g2 = new Grid();
                 g2.VerticalOptions = LayoutOptions.Center;
@@ -1330,17 +1330,17 @@ namespace Challenger
                 g2.RowSpacing = 0;
                 g2.BackgroundColor = Color.FromRgb(255, 0, 1);
 
-                g2.RowDefinitions.Add(new RowDefinition { Height = new GridLength { GridUnitType = GridUnitType.Absolute, Value = 36 } });
+                g2.RowDefinitions.Add(new RowDefinition { Height = new GridLength(36, GridUnitType.Absolute) });
 
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 40 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 1 } });
-                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength { GridUnitType = GridUnitType.Star, Value = 14 } });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(40, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                g2.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(14, GridUnitType.Star) });
 
                 //Buttons
                 _MapIcon = LayoutHelper.GetCachedIcon("icon3.png", 25);

@@ -50,7 +50,7 @@ namespace Challenger
 
         #region Notification
 
-        void SendChallengePush(int userID, int trID, int winner);
+        void SendChallengePush(int userID, int trID, int winner = 0);
 
         #endregion
 

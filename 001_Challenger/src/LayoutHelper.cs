@@ -205,9 +205,13 @@ namespace Challenger
         }
 
         /// <summary>
-        /// Default width 72. On iOS models whose name contains "SE" or "5" it is 55, or 75 on a
-        /// solo run.
+        /// A white label of width 72.
         /// </summary>
+        internal static Label CreateLabel(string text)
+        {
+            return CreateLabel(text, 72, Color.White);
+        }
+
         internal static int GetReportGridColWidth(bool alone)
         {
             int reportGridColWidth = 72;
@@ -927,7 +931,7 @@ namespace Challenger
         /// <param name="height">Height</param>
         /// <param name="bgColor">Background color</param>
         /// <returns>Box view</returns>
-        internal static View GetBox(int width, int height, Color bgColor)
+        internal static BoxView GetBox(int width, int height, Color bgColor)
         {
             try
             {
@@ -2419,7 +2423,7 @@ namespace Challenger
         /// <param name="_CircleA">Circle marker A</param>
         /// <param name="_CircleB">Circle marker B</param>
         /// <param name="_ZoomMyPosition">Zoom on map</param>
-        public static void RefreshMap(Map map, Position currentPosition, Position circleBPosition, Circle _CircleA, Circle _CircleB, bool _ZoomMyPosition, int _ZoomRadius = 1, bool switchCircle = false, bool showingGhost = false) //#PAGE
+        public static void RefreshMap(Map map, Position currentPosition, Position circleBPosition, Circle _CircleA, Circle _CircleB = null, bool _ZoomMyPosition = true, int _ZoomRadius = 1, bool switchCircle = false, bool showingGhost = false) //#PAGE
         {
             try
             {
@@ -3551,7 +3555,7 @@ namespace Challenger
         /// With isCancel, the dialog's cancel action pops a modal page, but only when more than one
         /// is on the stack, and then hides the dialog.
         /// </summary>
-        public static void ShowLoading(bool isRunning, bool isCancel = false)
+        public static void ShowLoading(bool isRunning = false, bool isCancel = false)
         {
             if (isRunning)
             {

@@ -149,7 +149,7 @@ namespace Challenger
         /// Prefers the stored running distance; falls back to speed times duration, and only when
         /// either is null sums the track segment by segment.
         /// </summary>
-        public static double GetTotalDistance(long trainingId, double? avgSpeed, double? duration)
+        public static double GetTotalDistance(long trainingId, double? avgSpeed = null, double? duration = null)
         {
             try
             {

@@ -72,23 +72,23 @@ namespace Challenger
 		{
 			try
 			{
-                showEntryControl(Resources.AppResources.FirstName + "*", "FirstName", false, null);
-                showEntryControl(Resources.AppResources.FamilyName + "*", "LastName", false, null);
-                ShowRadioControl(Resources.AppResources.Gender, "Gender");
-                ShowDatePickerControl(Resources.AppResources.Birthdate + "*", "DateOfBirth");
-                showEntryControl(Resources.AppResources.Weight + "(Kg)*", "Weight", false, null);
-                showComboControl(Resources.AppResources.Country + "*", "City", false, null);
+                showEntryControl(Challenger.Resources.AppResources.FirstName + "*", "FirstName", false, null);
+                showEntryControl(Challenger.Resources.AppResources.FamilyName + "*", "LastName", false, null);
+                ShowRadioControl(Challenger.Resources.AppResources.Gender, "Gender");
+                ShowDatePickerControl(Challenger.Resources.AppResources.Birthdate + "*", "DateOfBirth");
+                showEntryControl(Challenger.Resources.AppResources.Weight + "(Kg)*", "Weight", false, null);
+                showComboControl(Challenger.Resources.AppResources.Country + "*", "City", false, null);
                 
 
-                showInfoComboControl(Resources.AppResources.InfoDescr + "*", "Info");
-                ShowCheckboxControl(Resources.AppResources.PreferredActivity + "*", "Activity");
+                showInfoComboControl(Challenger.Resources.AppResources.InfoDescr + "*", "Info");
+                ShowCheckboxControl(Challenger.Resources.AppResources.PreferredActivity + "*", "Activity");
                 showEntryControl("Email*", "Email", false, Keyboard.Email);
-                showEntryControl(Resources.AppResources.Username + "*", "Nickname", false, null);
+                showEntryControl(Challenger.Resources.AppResources.Username + "*", "Nickname", false, null);
 
                 if (!_SocialLogin)
                 {
                     showEntryControl("Password*", "Password", true, null);
-                    showEntryControl(Resources.AppResources.Confirm + " Password*", "ConfirmPassword", true, null);
+                    showEntryControl(Challenger.Resources.AppResources.Confirm + " Password*", "ConfirmPassword", true, null);
                 }
 
                 if (_SocialLogin)
@@ -171,31 +171,31 @@ namespace Challenger
             {
                 if (!ConnectionHelper.NetworkIsAvailable())
                 {
-                    DisplayAlert(Resources.AppResources.NetworkNotAvailableTitle, Resources.AppResources.NetworkNotAvailable, "OK");
+                    DisplayAlert(Challenger.Resources.AppResources.NetworkNotAvailableTitle, Challenger.Resources.AppResources.NetworkNotAvailable, "OK");
                     return;
                 }
 
                 if (!checkMandatoryFields())
                 {
-                    DisplayAlert(Resources.AppResources.RequiredFieldsTitle, Resources.AppResources.RequiredFieldsGeneral, "OK");
+                    DisplayAlert(Challenger.Resources.AppResources.RequiredFieldsTitle, Challenger.Resources.AppResources.RequiredFieldsGeneral, "OK");
                     return;
                 }
 
                 if (!checkEmail())
                 {
-                    DisplayAlert(Resources.AppResources.ErrorTitle, Resources.AppResources.MailExists, "OK");
+                    DisplayAlert(Challenger.Resources.AppResources.ErrorTitle, Challenger.Resources.AppResources.MailExists, "OK");
                     return;
                 }
 
                 if (!checkNick())
                 {
-                    DisplayAlert(Resources.AppResources.ErrorTitle, Resources.AppResources.NickExists, "OK");
+                    DisplayAlert(Challenger.Resources.AppResources.ErrorTitle, Challenger.Resources.AppResources.NickExists, "OK");
                     return;
                 }
 
                 if (!_SocialLogin && !checkPassword())
                 {
-                    DisplayAlert(Resources.AppResources.ErrorTitle, Resources.AppResources.PasswordMatch, "OK");
+                    DisplayAlert(Challenger.Resources.AppResources.ErrorTitle, Challenger.Resources.AppResources.PasswordMatch, "OK");
                     return;
                 }
 
@@ -237,9 +237,9 @@ namespace Challenger
 
                 var settings = new Dictionary<string, string>();
                 if (_Race)
-                    settings.Add("ActivityType", Resources.AppResources.Running);
+                    settings.Add("ActivityType", Challenger.Resources.AppResources.Running);
                 else if (_Bike)
-                    settings.Add("ActivityType", Resources.AppResources.Biking);
+                    settings.Add("ActivityType", Challenger.Resources.AppResources.Biking);
 
                 DatabaseHelper.SaveSettings(settings);
 
@@ -252,7 +252,7 @@ namespace Challenger
 			catch (Exception ex)
 			{
 				LogHelper.WriteLog(string.Format("Error in 'doRegistration()':{0}", ex.Message));
-				DisplayAlert(Resources.AppResources.ErrorTitle, ex.Message, "OK");
+				DisplayAlert(Challenger.Resources.AppResources.ErrorTitle, ex.Message, "OK");
 			}
 		}
 
@@ -353,7 +353,7 @@ namespace Challenger
                     HorizontalOptions = LayoutOptions.Center, 
                     VerticalOptions = LayoutOptions.Center, 
                     WidthRequest = 300,
-                    Text = Resources.AppResources.Biking,
+                    Text = Challenger.Resources.AppResources.Biking,
                     BackgroundColor = Color.FromRgb(33, 32, 32),
                     TextColor = Color.FromRgb(161, 161, 161)
 
@@ -365,7 +365,7 @@ namespace Challenger
                     HorizontalOptions = LayoutOptions.Center, 
                     VerticalOptions = LayoutOptions.Center, 
                     WidthRequest = 300,
-                    Text = Resources.AppResources.Running,
+                    Text = Challenger.Resources.AppResources.Running,
                     BackgroundColor = Color.FromRgb(33, 32, 32),
                     TextColor = Color.FromRgb(161, 161, 161)
                 };
@@ -398,7 +398,7 @@ namespace Challenger
 			}
 			catch (Exception ex)
 			{
-				DisplayAlert(Resources.AppResources.ErrorTitle, ex.Message, "OK");
+				DisplayAlert(Challenger.Resources.AppResources.ErrorTitle, ex.Message, "OK");
 			}
 		}
 
@@ -410,7 +410,7 @@ namespace Challenger
                 if (btn == null)
                     return;
                 
-				if (btn.Text.Contains(Resources.AppResources.Running))
+				if (btn.Text.Contains(Challenger.Resources.AppResources.Running))
 				{
                     if (btn.Image.File.Contains("Unchecked"))
 					{
@@ -494,7 +494,7 @@ namespace Challenger
                     HorizontalOptions = LayoutOptions.Center, 
                     VerticalOptions = LayoutOptions.Center, 
                     WidthRequest = 300,
-                    Text = Resources.AppResources.Male + "   ",
+                    Text = Challenger.Resources.AppResources.Male + "   ",
                     BackgroundColor = Color.FromRgb(33, 32, 32),
                     TextColor = Color.FromRgb(161, 161, 161)
                 };
@@ -505,7 +505,7 @@ namespace Challenger
                     HorizontalOptions = LayoutOptions.Center, 
                     VerticalOptions = LayoutOptions.Center, 
                     WidthRequest = 300,
-                    Text = Resources.AppResources.Female,
+                    Text = Challenger.Resources.AppResources.Female,
                     BackgroundColor = Color.FromRgb(33, 32, 32),
                     TextColor = Color.FromRgb(161, 161, 161)
                 };
@@ -529,7 +529,7 @@ namespace Challenger
                 if (btn == null)
                     return;
                 
-				if (btn.Text.Contains(Resources.AppResources.Female))
+				if (btn.Text.Contains(Challenger.Resources.AppResources.Female))
 				{
                     if (btn.Image.File.Contains("Unchecked"))
 					{
@@ -638,7 +638,7 @@ namespace Challenger
                 var list = new List<string>();
 
                 var countries = SettingsHelper.CountriesEN;
-                if (Resources.AppResources.Culture.Name.ToLower().Contains("it"))
+                if (Challenger.Resources.AppResources.Culture.Name.ToLower().Contains("it"))
                     countries = SettingsHelper.Countries;
                 
                 foreach (string c in countries)
@@ -699,7 +699,7 @@ namespace Challenger
 				_SL.Children.Add(lblDescription);
 				_SL.Children.Add(txt);
 
-                txt.SelectedItem = Resources.AppResources.OnFacebook;
+                txt.SelectedItem = Challenger.Resources.AppResources.OnFacebook;
 			}
 			catch (Exception ex)
 			{
@@ -807,13 +807,13 @@ namespace Challenger
 						if (!ConnectionHelper.NetworkIsAvailable())
 						{
 							mailAlreadyExists = true;
-                            DisplayAlert("Network not Available", Resources.AppResources.ResourceManager.GetString("NetworkNotAvailable"), "OK");
+                            DisplayAlert("Network not Available", Challenger.Resources.AppResources.ResourceManager.GetString("NetworkNotAvailable"), "OK");
 							                     
 						}
 					    else if (DependencyService.Get<IService>().MailExists(_Email))
 						{
 							mailAlreadyExists = true;
-							DisplayAlert("Error", Resources.AppResources.MailExists, "OK");					
+							DisplayAlert("Error", Challenger.Resources.AppResources.MailExists, "OK");					
 						}
 						break;
 					case "Password":
@@ -825,7 +825,7 @@ namespace Challenger
 						{
                             passwordNotMatch = true;
 							textBox.Text = "";
-                            DisplayAlert("Error", Resources.AppResources.PasswordMatch, "OK");
+                            DisplayAlert("Error", Challenger.Resources.AppResources.PasswordMatch, "OK");
 						}
 						break;
 					case "Nickname":
@@ -833,12 +833,12 @@ namespace Challenger
 						if (!ConnectionHelper.NetworkIsAvailable())
 						{
 							nickAlreadyExists = true;
-							DisplayAlert("Network not Available", Resources.AppResources.ResourceManager.GetString("NetworkNotAvailable"), "OK");                    
+							DisplayAlert("Network not Available", Challenger.Resources.AppResources.ResourceManager.GetString("NetworkNotAvailable"), "OK");                    
 						}
 						else if (DependencyService.Get<IService>().NickExists(_Nickname))
 						{
 							nickAlreadyExists = true;
-							DisplayAlert("Error", Resources.AppResources.NickExists, "OK");
+							DisplayAlert("Error", Challenger.Resources.AppResources.NickExists, "OK");
 						}
 						break;
 				}

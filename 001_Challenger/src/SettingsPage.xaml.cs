@@ -751,7 +751,7 @@ namespace Challenger
                 // replaced by a gender default of 75 for male and 55 otherwise.
                 if (weight <= 10)
                 {
-                    if (_CUser.Gender  == GenderType.Male)
+                    if (_CUser.Gender  == Gender.Male)
                         weight = 75;
                     else
                         weight = 55;

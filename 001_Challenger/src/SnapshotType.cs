@@ -7,6 +7,7 @@ namespace Challenger
     {
         Alone,
         MySelf,
-        Challenge
+        Challenge,
+        Complete
     }
 }

@@ -320,14 +320,14 @@ namespace Challenger
                     myDistance = (_TrainingStat.Distance * 0.621371).ToString();
                 }
                 
-                myDistance = LayoutHelper.GetFormattedKmBrighiManner(myDistance);
+                myDistance = LayoutHelper.GetFormattedKmTeltalioManner(myDistance);
 
                 string myAvgSpeed = "00.00";
                 string myAvgPace = (_TrainingStat == null) ? "00:00" : _TrainingStat.AvPace.ToString();
 
                 myAvgPace = LayoutHelper.GetFormattedMinute(myAvgPace);
 
-                string myHeartHate = (_TrainingStat == null) ? "0" : LayoutHelper.GetFormattedKmBrighiManner(_TrainingStat.AvSpeed.ToString());
+                string myHeartHate = (_TrainingStat == null) ? "0" : LayoutHelper.GetFormattedKmTeltalioManner(_TrainingStat.AvSpeed.ToString());
                 string myDuration = (_TrainingStat == null) ? "0:00:00" : _TrainingStat.TotalTime.ToString();
                 myDuration = LayoutHelper.GetFormattedDuration(myDuration);
 
@@ -1056,7 +1056,7 @@ namespace Challenger
 
                     double CurrentAvgSpeed = 0;
 
-                    double.TryParse(TrainingHelper.GetAvgSpeed(_MyTrainingId, 0), out CurrentAvgSpeed);
+                    double.TryParse(TrainingHelper.GetAvgSpeed(_MyTrainingId, 0d), out CurrentAvgSpeed);
 
 
                     _CurrentAvgSpeedA = CurrentAvgSpeed;
@@ -1064,7 +1064,7 @@ namespace Challenger
 
                     double AvgSpeed = 0;
 
-                    double.TryParse(TrainingHelper.GetAvgSpeed(_MyTrainingId, 0), out AvgSpeed);
+                    double.TryParse(TrainingHelper.GetAvgSpeed(_MyTrainingId, 0d), out AvgSpeed);
 
                     var Distance = LocationHelper.GetTotalDistance(_MyTrainingId, AvgSpeed, _CurrentTotalSecondsA);
 
@@ -1134,12 +1134,12 @@ namespace Challenger
                 myDistance = _CurrentDistanceA * 0.621371;
             }
 
-            LayoutHelper.UpdateLabel(ref lblDistanceA, LayoutHelper.GetFormattedKmBrighiManner(myDistance.ToString()));
+            LayoutHelper.UpdateLabel(ref lblDistanceA, LayoutHelper.GetFormattedKmTeltalioManner(myDistance.ToString()));
             LayoutHelper.UpdateLabel(ref lblSpeedA, LayoutHelper.GetFormattedKm(_CurrentSpeedA.ToString(), "N1"));
 
             LayoutHelper.UpdateLabel(ref lblAvPaceA, LayoutHelper.GetAvgPaceA(_MyTrainingId, myDistance, _CurrentTotalSecondsA, ref _CurrentAvgPaceA));
 
-            LayoutHelper.UpdateLabel(ref lblHeartRateA, LayoutHelper.GetFormattedKmBrighiManner(_CurrentAvgSpeedA.ToString()));
+            LayoutHelper.UpdateLabel(ref lblHeartRateA, LayoutHelper.GetFormattedKmTeltalioManner(_CurrentAvgSpeedA.ToString()));
 
             updateBox(myDistance, ref boxInside1);
 
@@ -1269,7 +1269,7 @@ namespace Challenger
                             myDistance = _CurrentDistanceB * 0.621371;
                         }
 
-                        LayoutHelper.UpdateLabel(ref lblDistanceB, LayoutHelper.GetFormattedKmBrighiManner(myDistance.ToString()));
+                        LayoutHelper.UpdateLabel(ref lblDistanceB, LayoutHelper.GetFormattedKmTeltalioManner(myDistance.ToString()));
 
                         // The bar is driven by the km value, because _Distance, the target, is in
                         // km too.
@@ -1291,7 +1291,7 @@ namespace Challenger
 
                     LayoutHelper.UpdateLabel(ref lblSpeedB, LayoutHelper.GetFormattedKm(mySpeed.ToString(), "N1"));
 
-                    LayoutHelper.UpdateLabel(ref lblHeartRateB, LayoutHelper.GetFormattedKmBrighiManner(AvgSpeed.ToString()));
+                    LayoutHelper.UpdateLabel(ref lblHeartRateB, LayoutHelper.GetFormattedKmTeltalioManner(AvgSpeed.ToString()));
 
 
                 }
@@ -1380,7 +1380,7 @@ namespace Challenger
             {
                 double AvgSpeed = 0;
 
-                double.TryParse(TrainingHelper.GetAvgSpeed(_MyTrainingId, 0), out AvgSpeed);
+                double.TryParse(TrainingHelper.GetAvgSpeed(_MyTrainingId, 0d), out AvgSpeed);
 
                 double distance = LocationHelper.GetTotalDistance(_MyTrainingId, AvgSpeed, _CurrentTotalSecondsA);
 

@@ -373,7 +373,7 @@ namespace Challenger
 		/// <param name="altitude"></param>
 		/// <param name="savedPoints">Saved points.</param>
 		/// <param name="fromStart">Calculates altitude difference from the starting altitude instead from the last saved one</param>
-		internal static double GetAltitudeDiff(double altitude, List<TrainingPoint> savedPoints, bool fromStart)
+		internal static double GetAltitudeDiff(double altitude, List<TrainingPoint> savedPoints, bool fromStart = false)
 		{
 			try
 			{

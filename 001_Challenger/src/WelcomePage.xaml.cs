@@ -594,7 +594,7 @@ namespace Challenger
                 if (trainingType == "Biking")
                 {
                     //navigate to new page
-                    BikePage tp = new BikePage(temp: tempValue, wind: windValue, humidity: humidityValue, metaDistance: this._Distance.ToString(), trainingToSimulateId: trainToResume, gpsRoute: null, mapRoute: null, PolyPins: null, trainingSubType: 0, trainingType: trainingType, alone: alone, overSpeed: 0, friendFinished: 0, endChallenge: false, endingChallenge: 0, runEnded: false, autoSaveFlag: 0, resuming: resuming, gpsRouteToResume: null, pureGpsRoute: false, forcedFileName:null, timerEnd:false);
+                    BikePage tp = new BikePage(tempValue, windValue, humidityValue, this._Distance.ToString(), trainToResume, null, null, null, 0, trainingType, alone, 0, 0, false, 0, false, 0, resuming, null, false, null, false);
                     NavigationPage.SetHasNavigationBar(tp, false);
 
                     Navigation.PushAsync(tp);
@@ -602,7 +602,7 @@ namespace Challenger
                 else
                 {
                     //navigate to new page
-                    TrainingPage tp = new TrainingPage(temp: tempValue, wind: windValue, humidity: humidityValue, metaDistance: this._Distance.ToString(), trainingToSimulateId: trainToResume, gpsRoute: null, mapRoute: null, PolyPins: null, trainingSubType: 0, trainingType: trainingType, alone: alone, overSpeed: 0, friendFinished: 0, endChallenge: false, endingChallenge: 0, runEnded: false, autoSaveFlag: 0, resuming: resuming, gpsRouteToResume: null, pureGpsRoute: false, forcedFileName:null, timerEnd:false);
+                    TrainingPage tp = new TrainingPage(tempValue, windValue, humidityValue, this._Distance.ToString(), trainToResume, null, null, null, 0, trainingType, alone, 0, 0, false, 0, false, 0, resuming, null, false, null, false);
                     NavigationPage.SetHasNavigationBar(tp, false);
 
                     Navigation.PushAsync(tp);

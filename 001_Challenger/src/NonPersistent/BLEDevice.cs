@@ -108,7 +108,7 @@ namespace Challenger.NonPersistent
 							await _Adapter.ConnectToDeviceAsync(device);
 						}
 						var servicesAsync = await device.GetServicesAsync();
-						foreach (IService service in servicesAsync)
+						foreach (Plugin.BLE.Abstractions.Contracts.IService service in servicesAsync)
 						{
 							// Services and characteristics are matched by substring of their
 							// display names, case-insensitively.
@@ -204,7 +204,7 @@ namespace Challenger.NonPersistent
 				}
 
 				var servicesAsync = await device.GetServicesAsync();
-				foreach (IService service in servicesAsync)
+				foreach (Plugin.BLE.Abstractions.Contracts.IService service in servicesAsync)
 				{
 					if (service.Name.ToLower().Contains("cadence"))
 					{

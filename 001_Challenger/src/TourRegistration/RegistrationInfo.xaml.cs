@@ -162,19 +162,19 @@ namespace Challenger.TourRegistration
 				if (string.IsNullOrEmpty(checkFieldsResult))
 				{
 					DatabaseHelper.SetChampionsTourInfo(
-						areRegOpen: AreRegOpen,
-						isItalian: IsItalian,
+						isDiscounted: AreRegOpen,
+						registeredForBuffet: IsItalian,
 						federationCardNumber: FederationCardNumber,
-						medCert: medicalCertificate,
+						medicalCertificate: medicalCertificate,
 						numberOfPeople: NumberOfPeople,
 						cap: CAP,
 						firstName: FirstName,
 						lastName: LastName,
-						cityName: CityName,
-						provinceName: ProvinceName,
-						streetName: StreetName,
-						streetNumber: StreetHouseNumber,
-						codiceFiscale: CodiceFiscale);
+						city: CityName,
+						province: ProvinceName,
+						street: StreetName,
+						houseNumber: StreetHouseNumber,
+						codFiscale: CodiceFiscale);
 
 					// Push first, then remove this page, so Back from the completed page does not
 					// return to the form.

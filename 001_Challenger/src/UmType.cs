@@ -1,0 +1,11 @@
+namespace Challenger
+{
+    /// <summary>
+    /// Unit of measure; DatabaseHelper.GetUm returns these names.
+    /// </summary>
+    public enum UmType
+    {
+        Km,
+        Mi
+    }
+}
