@@ -246,8 +246,8 @@ namespace Challenger.Droid
                 trainingRun.StartOn = DateTime.Parse(trainingRunWS.Start);
                 trainingRun.Temp = trainingRunWS.Temp;
                 trainingRun.Title = trainingRunWS.Title;
-                trainingRun.TrainingMode = (int)trainingRunWS.TrainingMode;
-                trainingRun.TrainingType = (int)trainingRunWS.TrainingType;
+                trainingRun.TrainingMode = trainingRunWS.TrainingMode;
+                trainingRun.TrainingType = trainingRunWS.TrainingType;
                 trainingRun.UserId = SettingsHelper.LoggedUserId;
                 trainingRun.UserIdFromServer = long.Parse( trainingRunWS.User);
                 trainingRun.Wind = trainingRunWS.Wind;
@@ -300,8 +300,8 @@ namespace Challenger.Droid
                 trainingRun.StartOn = DateTime.Parse(trainingRunWS.Start);
                 trainingRun.Temp = trainingRunWS.Temp;
                 trainingRun.Title = trainingRunWS.Title;
-                trainingRun.TrainingMode = (int)trainingRunWS.TrainingMode;
-                trainingRun.TrainingType = (int)trainingRunWS.TrainingType;
+                trainingRun.TrainingMode = trainingRunWS.TrainingMode;
+                trainingRun.TrainingType = trainingRunWS.TrainingType;
                 trainingRun.UserId = SettingsHelper.LoggedUserId;
                 trainingRun.UserIdFromServer = long.Parse(trainingRunWS.User);
                 trainingRun.Wind = trainingRunWS.Wind;

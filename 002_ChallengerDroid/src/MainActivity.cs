@@ -1,0 +1,21 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Challenger.Droid.Services;
+
+namespace Challenger.Droid
+{
+    [Activity(Label = "Challenger", MainLauncher = true)]
+    public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            LoadApplication(new App());
+
+            StartService(new Intent(this, typeof(TrainingService)));
+        }
+    }
+}

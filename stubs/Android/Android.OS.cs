@@ -1,0 +1,35 @@
+// Stand-in for Mono.Android's Android.OS: IBinder, Bundle and the battery names BatteryInfo reads.
+namespace Android.OS
+{
+    public interface IBinder
+    {
+    }
+
+    public class Bundle : Java.Lang.Object
+    {
+    }
+
+    public enum BatteryStatus
+    {
+        Unknown = 1,
+        Charging = 2,
+        Discharging = 3,
+        NotCharging = 4,
+        Full = 5
+    }
+
+    public enum BatteryPlugged
+    {
+        Ac = 1,
+        Usb = 2,
+        Wireless = 4
+    }
+
+    public class BatteryManager : Java.Lang.Object
+    {
+        public const string ExtraLevel = "level";
+        public const string ExtraScale = "scale";
+        public const string ExtraStatus = "status";
+        public const string ExtraPlugged = "plugged";
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for what Android does at an app's start: it creates the MainLauncher activity, runs its OnCreate and
+// then the main loop. An exception the app leaves unhandled on the main thread ends it, as on a phone.
+using System;
+using System.Text;
+using Android.App;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public static class AndroidHost
+    {
+        public static int Run(Type mainActivity)
+        {
+            try
+            {
+                Console.OutputEncoding = new UTF8Encoding(false);
+                Console.InputEncoding = new UTF8Encoding(false);
+                MainLoop.Init();
+                var activity = (Activity)Activator.CreateInstance(mainActivity);
+                activity.PackageName = mainActivity.Namespace.ToLowerInvariant();
+                global::Android.App.Application.Context = new global::Android.App.Application { PackageName = activity.PackageName };
+                activity.Create(null);
+                Xamarin.Forms.Application.Current?.SendStart();
+                MainLoop.Run(Console.In, TextScreen.Current);
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                TextScreen.Outside("[app] crashed: " + ex.GetType().Name + ": " + ex.Message);
+                Console.Error.WriteLine(ex);
+                return 1;
+            }
+        }
+    }
+}
