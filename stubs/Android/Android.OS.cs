@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.OS: IBinder, Bundle and the battery names BatteryInfo reads.
+// Stand-in for Mono.Android's Android.OS: IBinder, Bundle, the battery names BatteryInfo reads, and Build, which
+// answers with this machine: model "Mono", release the host system's version.
 namespace Android.OS
 {
     public interface IBinder
@@ -7,6 +8,16 @@ namespace Android.OS
 
     public class Bundle : Java.Lang.Object
     {
+    }
+
+    public static class Build
+    {
+        public static string Model => "Mono";
+
+        public static class VERSION
+        {
+            public static string Release => System.Environment.OSVersion.Version.ToString();
+        }
     }
 
     public enum BatteryStatus

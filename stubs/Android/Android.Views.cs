@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.Views.View: a native view only knows its Context here; nothing is drawn.
+// Stand-in for Mono.Android's Android.Views: a native view only knows its Context here; nothing is drawn. The
+// phone has no permanent menu key, so it shows a navigation bar.
 using Android.Content;
 
 namespace Android.Views
@@ -11,5 +12,15 @@ namespace Android.Views
         }
 
         public Context Context { get; }
+    }
+
+    public class ViewConfiguration : Java.Lang.Object
+    {
+        public static ViewConfiguration Get(Context context)
+        {
+            return new ViewConfiguration();
+        }
+
+        public bool HasPermanentMenuKey => false;
     }
 }

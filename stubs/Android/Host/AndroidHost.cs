@@ -8,6 +8,9 @@ namespace Xamarin.Forms.Platform.Android
 {
     public static class AndroidHost
     {
+        // The app's version: that of the assembly holding its MainLauncher activity.
+        internal static Version AppVersion { get; private set; } = new Version(1, 0);
+
         public static int Run(Type mainActivity)
         {
             try
@@ -15,6 +18,7 @@ namespace Xamarin.Forms.Platform.Android
                 Console.OutputEncoding = new UTF8Encoding(false);
                 Console.InputEncoding = new UTF8Encoding(false);
                 MainLoop.Init();
+                AppVersion = mainActivity.Assembly.GetName().Version;
                 var activity = (Activity)Activator.CreateInstance(mainActivity);
                 activity.PackageName = mainActivity.Namespace.ToLowerInvariant();
                 global::Android.App.Application.Context = new global::Android.App.Application { PackageName = activity.PackageName };
