@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using Challenger.Droid.ChgService;
+
+namespace Challenger.Tests.Driver
+{
+    // The server stand-in started on a free loopback port, with the app's own proxy pointed at it.
+    class Server : IDisposable
+    {
+        readonly Program _program;
+
+        public readonly string Url;
+
+        public Server()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = "http://127.0.0.1:" + port + "/ChgService.asmx";
+            _program = new Program(Paths.Server, port.ToString(), new Dictionary<string, string>());
+            _program.WaitFor(TimeSpan.FromSeconds(60), "listening on");
+        }
+
+        // What the server printed: the users, trainings and logs it stored, the mail and push it would send.
+        public string Output => _program.Output;
+
+        public string WaitFor(params string[] texts) => _program.WaitFor(texts);
+
+        public ChgService Proxy() => new ChgService { Url = Url };
+
+        public void Dispose()
+        {
+            _program.Dispose();
+        }
+    }
+}
