@@ -765,13 +765,13 @@ namespace Challenger
 					// label, so this comparison is language independent.
 					if (sectionType == "Biking")
 					{
-						BikePage bp = new BikePage(0, 0, 0, "0", 0, onlineTraining, myOnlineTrainingStat, pointsOnlineTraining, 0, sectionType, isOffline, 0, 0, false, 0, false, distance, false, null, false, null, true);
+						BikePage bp = new BikePage(0, 0, 0, distance.ToString(), 0, onlineTraining, myOnlineTrainingStat, pointsOnlineTraining, 0, sectionType, isOffline, 0, 0, false, 0, false, 0, false, null, false, null, true);
 						NavigationPage.SetHasNavigationBar(bp, false);
 						Navigation.PushAsync(bp);
 					}
 					else
 					{
-						TrainingPage tp = new TrainingPage(0, 0, 0, "0", 0, onlineTraining, myOnlineTrainingStat, pointsOnlineTraining, 0, sectionType, isOffline, 0, 0, false, 0, false, distance, false, null, false, null, true);
+						TrainingPage tp = new TrainingPage(0, 0, 0, distance.ToString(), 0, onlineTraining, myOnlineTrainingStat, pointsOnlineTraining, 0, sectionType, isOffline, 0, 0, false, 0, false, 0, false, null, false, null, true);
 						NavigationPage.SetHasNavigationBar(tp, false);
 						Navigation.PushAsync(tp);
 					}

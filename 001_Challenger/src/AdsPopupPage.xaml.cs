@@ -70,9 +70,9 @@ namespace Challenger
             }
             else
             {
-                // This call raises Finished and pops the popup straight away, so with the flag
-                // above the page closes as soon as it is built.
-                showNYCMarathonBanner();
+                // This call raises Finished and pops the popup, so with the flag above the page
+                // closes as soon as it is shown; it runs once the caller has pushed the popup.
+                Device.BeginInvokeOnMainThread(showNYCMarathonBanner);
 
             }
 

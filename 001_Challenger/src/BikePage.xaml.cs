@@ -90,6 +90,7 @@ namespace Challenger
         private bool _VocalHelpOn = true;
         string _VocalType = "";
         int _IdlePosition = 0;
+        int _RecStarts = 0;
         bool _TrainingAutoStopped = false;
         bool _DistanceFreezed = false;
         int _AutoMapPause = 0;
@@ -184,6 +185,7 @@ namespace Challenger
                 if (bleDevice != null && _BLEDevice == null)
                 {
                     _BLEDevice = bleDevice;
+                    realCadence = bleDevice.TotalRotationCounter;
                 }
 
                 _SnapshotTaken = snapshotTaken;
@@ -338,13 +340,13 @@ namespace Challenger
                 }
 
                 //Carico le impostazioni di vocaleHelp
-                _VocalHelpOn = TrainingHelper.GetVocalHelpState();
                 string t1 = "";
                 // Biking settings are read with a "B" suffix on the setting names.
                 if (_TrainingType == "Biking")
                 {
                     t1 = "B";
                 }
+                _VocalHelpOn = TrainingHelper.GetVocalHelpState(t1);
                 _VocalType = DatabaseHelper.GetSetting("VocalType" + t1);
                 if (_VocalHelpOn)
                 {
@@ -1277,7 +1279,7 @@ namespace Challenger
                 {
                     st = SnapshotType.MySelf;
                 }
-                _SnapshotPage = new SnapshotPage(_MyTrainingRun, _TrainingRun, SavedPoints, _TrainingPoint, _CurrentDistanceA, _CurrentDistanceB, st);
+                _SnapshotPage = new SnapshotPage(myRun, _TrainingRun, SavedPoints, _TrainingPoint, _CurrentDistanceA, _CurrentDistanceB, st);
 
                 NavigationPage.SetHasNavigationBar(_SnapshotPage, false);
                 await Navigation.PushAsync(_SnapshotPage);
@@ -1718,20 +1720,21 @@ namespace Challenger
                 _TrainingAutoStopped = false;
 
                 // A new set of timers starts on every start or resume. Each one returns false once
-                // recording stops or the page is left, so the old set ends before the next begins.
+                // recording stops, a later start replaced it or the page is left.
+                int recStart = ++_RecStarts;
                 Device.StartTimer
                 (
-                    TimeSpan.FromSeconds(1), () => refreshTimer()
+                    TimeSpan.FromSeconds(1), () => recStart == _RecStarts && refreshTimer()
                 );
 
                 Device.StartTimer
                 (
-                    TimeSpan.FromSeconds(SettingsHelper.RefreshPointInterval), () => refreshPoint()
+                    TimeSpan.FromSeconds(SettingsHelper.RefreshPointInterval), () => recStart == _RecStarts && refreshPoint()
                 );
 
                 Device.StartTimer
                 (
-                    TimeSpan.FromSeconds(1), () => manageIdlePosition()
+                    TimeSpan.FromSeconds(1), () => recStart == _RecStarts && manageIdlePosition()
                 );
 
                 bool itMustRun = DependencyService.Get<IAudio>().OtherAudioPlaying();

@@ -3613,9 +3613,9 @@ namespace Challenger
             if (number.Length < len)
             {
                 int sum = len - number.Length;
-                CachedImage img1 = LayoutHelper.GetLabelCachedImage("ZeroOFF.png", LayoutOptions.End, LayoutOptions.Start, width);
                 for (int i = 0; i < sum; i++)
                 {
+                    CachedImage img1 = LayoutHelper.GetLabelCachedImage("ZeroOFF.png", LayoutOptions.End, LayoutOptions.Start, width);
                     list.Add(img1);
                 }
             }

@@ -565,13 +565,13 @@ namespace Challenger
                 {
                     Dictionary<string, string> settings = new Dictionary<string, string>();
 
-                    if (Int32.Parse(DatabaseHelper.GetSetting("BikeWeight")) != (int)user.BikeWeight)
+                    if ((int)Double.Parse(DatabaseHelper.GetSetting("BikeWeight")) != (int)user.BikeWeight)
                     {
                         if (user.BikeWeight > 0)
                             settings.Add("BikeWeight", user.BikeWeight.ToString());
                     }
 
-                    if (Int32.Parse(DatabaseHelper.GetSetting("Weight")) != (int)user.Weight)
+                    if ((int)Double.Parse(DatabaseHelper.GetSetting("Weight")) != (int)user.Weight)
                     {
                         if (user.Weight > 0)
                             settings.Add("Weight", user.Weight.ToString());

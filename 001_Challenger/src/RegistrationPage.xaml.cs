@@ -206,7 +206,7 @@ namespace Challenger
                 registration.Info = _Info;
                 registration.Weight = _Weight;
                 registration.Gender = _Gender;
-                registration.DateOfBirth = _DateOfBirth.ToString();
+                registration.DateOfBirth = _DateOfBirth.ToString("dd/MM/yyyy");
                 if (_Bike)
                     registration.Activity = "Bike";
                 if (_Race)

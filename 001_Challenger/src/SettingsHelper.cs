@@ -1,13 +1,20 @@
+using Plugin.Settings;
+
 namespace Challenger
 {
     /// <summary>
-    /// Values the pages share while the app runs; they are not persisted.
+    /// Values the pages share while the app runs; the signed-in e-mail is kept between starts, as the
+    /// automatic sign-in does not set it again.
     /// </summary>
     public static class SettingsHelper
     {
         public static string CurrentWindowName { get; set; }
         public static long LoggedUserId { get; set; }
-        public static string LoggedUserEmail { get; set; }
+        public static string LoggedUserEmail
+        {
+            get { return CrossSettings.Current.GetValueOrDefault(nameof(LoggedUserEmail), string.Empty); }
+            set { CrossSettings.Current.AddOrUpdateValue(nameof(LoggedUserEmail), value); }
+        }
         public static bool IsLogged { get; set; }
         public static bool IsMinimized { get; set; }
         public static bool IsSync { get; set; }

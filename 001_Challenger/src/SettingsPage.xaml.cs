@@ -270,6 +270,12 @@ namespace Challenger
                 mainGrid.Children.Add(helpKmGridB, 0, i++);
                 mainGrid.Children.Add(getHeaderLabel(AppResources.VocalType + " (Biking)"), 0, i++);
                 mainGrid.Children.Add(vocalTypeGridB, 0, i++);
+                mainGrid.Children.Add(_AutoMapPauseLabel, 0, i++);
+                mainGrid.Children.Add(autoMapPauseGrid, 0, i++);
+                mainGrid.Children.Add(_AutoMapPauseStartLabel, 0, i++);
+                mainGrid.Children.Add(autoMapPauseStartGrid, 0, i++);
+                mainGrid.Children.Add(_AutoMapPauseStartBikeLabel, 0, i++);
+                mainGrid.Children.Add(autoMapPauseStartBikeGrid, 0, i++);
                 mainGrid.Children.Add(p2Label, 0, i++);
                 mainGrid.Children.Add(p2Grid, 0, i++);
                 mainGrid.Children.Add(p6Label, 0, i++);
@@ -309,6 +315,7 @@ namespace Challenger
                 combo.Children.Add(scroll);
                 combo.Children.Add(bv);
                 combo.Children.Add(menuGrid);
+                combo.Children.Add(activitySelectionBtn);
                 combo.Children.Add(logoffBtn);
                 combo.Children.Add(Version);
                 combo.Children.Add(backBtn);
@@ -474,7 +481,7 @@ namespace Challenger
                         DatabaseHelper.SetAutomaticLoginFlag(SettingsHelper.LoggedUserId, true);
                         LoginPage loginPage = new LoginPage();
                         NavigationPage.SetHasNavigationBar(loginPage, false);
-                        Navigation.PushAsync(loginPage);
+                        Application.Current.MainPage = new NavigationPage(loginPage);
                         break;
                     case "Facebook":
                         Device.OpenUri(new Uri("https://www.facebook.com/sportapppage"));

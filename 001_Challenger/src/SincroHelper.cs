@@ -99,6 +99,7 @@ namespace Challenger
 
                 //upload trainings
                 UploadAllTrainingsInfo(ref dlg);
+                UploadTrainingStats(ref dlg);
 
                 if (dlg != null)
                 {
@@ -218,6 +219,7 @@ namespace Challenger
                     if (trainingSynked)
                     {
                         DatabaseHelper.SetTrainingAsSynked(training);
+                        DatabaseHelper.UpdateTrainingStatSyncState(stat.Id, false);
                     }
                 }
             }

@@ -70,7 +70,7 @@ namespace Challenger
 				// Zoom su mappa
 				Position startPos = TrainingHelper.GetStartPos (savedPoints);
 				LayoutHelper.MapSnapshot (ref _Map, startPos, chgPoints);
-			} else if (type == SnapshotType.Complete) {
+			} else if (type == SnapshotType.Complete || type == SnapshotType.Alone) {
 				// Mappatura attività base	
 				Polyline polyline = new Polyline ();
 				polyline.StrokeWidth = 4;

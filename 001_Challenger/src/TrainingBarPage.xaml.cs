@@ -106,6 +106,7 @@ namespace Challenger
 
         private DateTime _StartNOW;
         private bool IamOUT;
+        private int _RecStarts;
         private Circle _CircleA;
         private Xamarin.Forms.GoogleMaps.Position _LastCircleAPosition;
         private Xamarin.Forms.GoogleMaps.Map map;
@@ -619,8 +620,8 @@ namespace Challenger
                 switch (fileName)
                 {
 
-                    // The pause icon stops and the start icon starts recording. Either way the
-                    // dialog then offers to complete or resume, and resuming calls startRec again.
+                    // The pause icon stops recording and then offers to complete or resume; the
+                    // start icon starts recording.
                     case "iconPause.png":
                     case "icon1.png":
 
@@ -633,13 +634,16 @@ namespace Challenger
                             stopRec();
                         }
 
-                        if (await DisplayAlert("Pause", AppResources.PausePopupText, AppResources.PopupPausedComplete, AppResources.PopupPausedResume))
+                        if (fileName == "iconPause.png")
                         {
-                            await ActivityCompleted();
-                        }
-                        else
-                        {
-                            startRec();
+                            if (await DisplayAlert("Pause", AppResources.PausePopupText, AppResources.PopupPausedComplete, AppResources.PopupPausedResume))
+                            {
+                                await ActivityCompleted();
+                            }
+                            else
+                            {
+                                startRec();
+                            }
                         }
 
                         break;
@@ -832,11 +836,13 @@ namespace Challenger
                 // this resume followed an auto-stop.
                 _TrainingAutoStopped = false;
 
-                Device.StartTimer(TimeSpan.FromSeconds(1), refreshTimer);
+                // A later start replaces these timers: the old ones end on their next tick.
+                int recStart = ++_RecStarts;
+                Device.StartTimer(TimeSpan.FromSeconds(1), () => recStart == _RecStarts && refreshTimer());
 
-                Device.StartTimer(TimeSpan.FromSeconds(SettingsHelper.RefreshPointInterval), refreshGraph);
+                Device.StartTimer(TimeSpan.FromSeconds(SettingsHelper.RefreshPointInterval), () => recStart == _RecStarts && refreshGraph());
 
-                Device.StartTimer(TimeSpan.FromSeconds(1), manageIdlePosition);
+                Device.StartTimer(TimeSpan.FromSeconds(1), () => recStart == _RecStarts && manageIdlePosition());
 
                 var audioIsPlaying = DependencyService.Get<IAudio>().OtherAudioPlaying();
 
@@ -1937,7 +1943,7 @@ namespace Challenger
                     snapshotType = SnapshotType.MySelf;
                 }
 
-                _SnapshotPage = new SnapshotPage(_MyTrainingRun, _TrainingRun, SavedPoints, _TrainingPoint, _CurrentDistanceA, _CurrentDistanceB, snapshotType);
+                _SnapshotPage = new SnapshotPage(t, _TrainingRun, SavedPoints, _TrainingPoint, _CurrentDistanceA, _CurrentDistanceB, snapshotType);
 
 
                 NavigationPage.SetHasNavigationBar(_SnapshotPage, false);

@@ -262,12 +262,12 @@ namespace Challenger
 		}
 
 
-		internal static bool GetVocalHelpState()
+		internal static bool GetVocalHelpState(string suffix = "")
 		{
 			try
 			{
-				string startMinutes = DatabaseHelper.GetSetting("Minutes");
-				string startKm = DatabaseHelper.GetSetting("Km");
+				string startMinutes = DatabaseHelper.GetSetting("Minutes" + suffix);
+				string startKm = DatabaseHelper.GetSetting("Km" + suffix);
 				// Vocal help is off only when both the minutes and the km interval are empty or
 				// "0".
 				if (string.IsNullOrEmpty(startMinutes) || startMinutes == "0")

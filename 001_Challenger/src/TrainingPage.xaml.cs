@@ -306,13 +306,12 @@ namespace Challenger
                 // come after drawContent and the id setup.
                 doLocation(trainingId, resume); //must be the last...
 
-                _VocalHelpOn = TrainingHelper.GetVocalHelpState();
-
                 string bike = "";
                 if (_TrainingType == "Biking")
                 {
                     bike = "B";
                 }
+                _VocalHelpOn = TrainingHelper.GetVocalHelpState(bike);
 
                 _VocalType = DatabaseHelper.GetSetting("VocalType" + bike);
                 if (_VocalHelpOn)
@@ -356,6 +355,7 @@ namespace Challenger
                     _BpmCoeff = 220;
                 }
 
+                cadenceTimer();
                 Device.StartTimer(TimeSpan.FromSeconds(1), cadenceTimer);
 
             }
@@ -1255,14 +1255,16 @@ namespace Challenger
                 _TrainingAutoStopped = false;
 
                 // Each start registers new timers. The old ones end by returning false once the
-                // training is stopped (refreshTimer, refreshPoint) or the page is left.
-                Device.StartTimer(TimeSpan.FromSeconds(1), refreshTimer);
+                // training is stopped (refreshTimer, refreshPoint), a later start replaced them or
+                // the page is left.
+                int recStart = ++_RecStarts;
+                Device.StartTimer(TimeSpan.FromSeconds(1), () => recStart == _RecStarts && refreshTimer());
 
                 // The ghost advances one recorded point per RefreshPointInterval seconds, so the
                 // replay speed depends on that interval matching the recording interval.
-                Device.StartTimer(TimeSpan.FromSeconds(SettingsHelper.RefreshPointInterval), refreshPoint);
+                Device.StartTimer(TimeSpan.FromSeconds(SettingsHelper.RefreshPointInterval), () => recStart == _RecStarts && refreshPoint());
 
-                Device.StartTimer(TimeSpan.FromSeconds(1), manageIdlePosition);
+                Device.StartTimer(TimeSpan.FromSeconds(1), () => recStart == _RecStarts && manageIdlePosition());
 
                 bool otherAudioPlaying = DependencyService.Get<IAudio>().OtherAudioPlaying();
 
@@ -2296,7 +2298,7 @@ namespace Challenger
                 {
                     st = SnapshotType.MySelf;
                 }
-                _SnapshotPage = new SnapshotPage(_MyTrainingRun, _TrainingRun, SavedPoints, _TrainingPoint, _CurrentDistanceA, _CurrentDistanceB, st);
+                _SnapshotPage = new SnapshotPage(t, _TrainingRun, SavedPoints, _TrainingPoint, _CurrentDistanceA, _CurrentDistanceB, st);
                 NavigationPage.SetHasNavigationBar(_SnapshotPage, false);
                 await Navigation.PushAsync(_SnapshotPage);
                 LayoutHelper.ShowLoading(false, false);
@@ -2314,6 +2316,7 @@ namespace Challenger
         }
 
         bool IamOUT = false;
+        int _RecStarts = 0;
 
         /// <summary>
         /// Setting IamOUT makes every running timer return false on its next tick. The

@@ -587,6 +587,7 @@ namespace Challenger
                 {
                     resuming = true;
                     trainToResume = SettingsHelper.SelectedTrainingId;
+                    trainingType = DatabaseHelper.GetTrainingByLocalId(trainToResume)?.TrainingType ?? trainingType;
                 }
 
                 //BIKING

@@ -2,6 +2,8 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Challenger.Droid.Services;
+using Challenger.Helper;
+using Plugin.PushNotification;
 
 namespace Challenger.Droid
 {
@@ -13,6 +15,11 @@ namespace Challenger.Droid
             base.OnCreate(savedInstanceState);
 
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+
+            CrossPushNotification.Current.OnTokenRefresh += PushHelper.TokenRefreshed;
+            CrossPushNotification.Current.OnNotificationReceived += PushHelper.NotificationReceived;
+            CrossPushNotification.Current.OnNotificationOpened += PushHelper.NotificationOpened;
+
             LoadApplication(new App());
 
             StartService(new Intent(this, typeof(TrainingService)));

@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Forms.Platform.Android: the activity that loads the Forms application, PageRenderer and
-// the LayoutExtensions that put a native view into a Forms layout. Pages are shown by the text screen.
+// Stand-in for Xamarin.Forms.Platform.Android: the activity that loads the Forms application, PageRenderer,
+// ViewRenderer and ButtonRenderer, and the LayoutExtensions that put a native view into a Forms layout. Pages are
+// shown by the text screen.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -39,6 +40,34 @@ namespace Xamarin.Forms.Platform.Android
             var old = Element;
             Element = (Page)element;
             OnElementChanged(new ElementChangedEventArgs<Page>(old, Element));
+        }
+    }
+
+    public class ViewRenderer<TView, TNativeView> : global::Android.Views.View, IElementRenderer where TView : View where TNativeView : global::Android.Views.View
+    {
+        public ViewRenderer(Context context) : base(context)
+        {
+        }
+
+        public TView Element { get; private set; }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e)
+        {
+        }
+
+        void IElementRenderer.SetElement(VisualElement element)
+        {
+            var old = Element;
+            Element = (TView)element;
+            OnElementChanged(new ElementChangedEventArgs<TView>(old, Element));
+        }
+    }
+
+    // No native button is made: the text screen's tap clicks the Forms button, as a native click does.
+    public class ButtonRenderer : ViewRenderer<Button, global::Android.Views.View>
+    {
+        public ButtonRenderer(Context context) : base(context)
+        {
         }
     }
 

@@ -1,10 +1,11 @@
 // Stand-in for the Plugin.PushNotification package: hands out a push token at start (OnTokenRefresh,
-// raised once, when the first handler subscribes) and a notification arrives only when the host is
+// raised once, when the first handler subscribes; kept in the personal folder, as a phone keeps its token) and a notification arrives only when the host is
 // told to deliver one (text-screen command "push TEXT" -> CrossPushNotification.Deliver(TEXT)); it
 // prints "[push] <text>" and raises OnNotificationReceived with the text under the key "body".
 // Events are raised through the SynchronizationContext of the thread the handlers subscribed on.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 using Plugin.PushNotification.Abstractions;
 
@@ -41,7 +42,9 @@ namespace Plugin.PushNotification
                 _Context = SynchronizationContext.Current ?? _Context;
                 if (_Token == null)
                 {
-                    _Token = Guid.NewGuid().ToString("N");
+                    string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".push-token");
+                    _Token = File.Exists(file) ? File.ReadAllText(file) : Guid.NewGuid().ToString("N");
+                    File.WriteAllText(file, _Token);
                     var args = new PushNotificationTokenEventArgs(_Token);
                     raise(() => _TokenRefresh?.Invoke(this, args));
                 }

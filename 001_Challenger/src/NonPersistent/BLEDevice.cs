@@ -168,15 +168,15 @@ namespace Challenger.NonPersistent
 
 											if (val != null && val.Length > 1)
 											{
-												// Adds 255 per counted wrap of byte 1, then
+												// Adds 256 per counted wrap of byte 1, then
 												// subtracts the first nonzero byte 1 seen. Example:
-												// start 10, one wrap, now 20 gives 20 + 255 - 10 =
-												// 265.
-												TotalRotationCounter = val[1] + (255 * _RotationCounter);
+												// start 10, one wrap, now 20 gives 20 + 256 - 10 =
+												// 266.
+												TotalRotationCounter = val[1] + (256 * _RotationCounter);
 												TotalRotationCounter = TotalRotationCounter - _StartWheel;
 
 												// Time rollovers are tracked on byte 3 only, with
-												// the same 255-per-wrap step as rotations.
+												// a 255-per-wrap step (nothing reads this total).
 												TotalTimeCounter = val[3] + (255 * _TimeCounter);
 											}
 										};

@@ -82,11 +82,11 @@ namespace Challenger.UserRegistration
                 }
 
                 if (ActivityPicker.SelectedIndex == 1)
-                    _Registration.Activity = "race";
+                    _Registration.Activity = "Race";
                 else
-                    _Registration.Activity = "bike";
+                    _Registration.Activity = "Bike";
 
-                _Registration.DateOfBirth = BirthDateTextBox.Date.ToString("M/dd/yyyy");
+                _Registration.DateOfBirth = BirthDateTextBox.Date.ToString("dd/MM/yyyy");
                 _Registration.License = License.Trial.ToString();
                 _Registration.Level = 0;
 
@@ -102,7 +102,7 @@ namespace Challenger.UserRegistration
                 SettingsHelper.LoggedUserId = userId;
 
                 var settings = new System.Collections.Generic.Dictionary<string, string>();
-                settings.Add("ActivityType", _Registration.Activity);
+                settings.Add("ActivityType", _Registration.Activity == "Race" ? Challenger.Resources.AppResources.Running : Challenger.Resources.AppResources.Biking);
                 DatabaseHelper.SaveSettings(settings);
 
                 DatabaseHelper.AddLoginLog(userId);
@@ -113,9 +113,9 @@ namespace Challenger.UserRegistration
                 if (user != null)
                 {
                     var loggedUserSettings = new System.Collections.Generic.Dictionary<string, string>();
-                    if (int.Parse(DatabaseHelper.GetSetting("BikeWeight")) != (int)user.BikeWeight && user.BikeWeight > 0)
+                    if ((int)double.Parse(DatabaseHelper.GetSetting("BikeWeight")) != (int)user.BikeWeight && user.BikeWeight > 0)
                         loggedUserSettings.Add("BikeWeight", user.BikeWeight.ToString());
-                    if (int.Parse(DatabaseHelper.GetSetting("Weight")) != (int)user.Weight && user.Weight > 0)
+                    if ((int)double.Parse(DatabaseHelper.GetSetting("Weight")) != (int)user.Weight && user.Weight > 0)
                         loggedUserSettings.Add("Weight", user.Weight.ToString());
 
                     DatabaseHelper.SaveSettings(loggedUserSettings);

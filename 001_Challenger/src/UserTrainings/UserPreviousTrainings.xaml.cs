@@ -245,17 +245,17 @@ namespace Challenger.UserTrainings
                         trainingStepsPages.Add(_TablePagesCount, new List<TrainingStep>());
                         
                         // The counter i steps through distance marks 1, 1+f, 1+2f and so on while
-                        // i is at most MyDistance. For example, with f = 2 and a distance of 7 the
-                        // marks are 1, 3, 5 and 7.
-                        for (int i = 1; i <= tr.MyDistance; i += _ReportDistanceFreq)
+                        // i is at most the distance in the displayed unit. For example, with f = 2
+                        // and a distance of 7 the marks are 1, 3, 5 and 7.
+                        for (int i = 1; i <= (_Um == "Mi" ? tr.MyDistance * 0.621371 : tr.MyDistance); i += _ReportDistanceFreq)
                         {
                             int distInKm = i;
                             if (_Um == "Mi")
                             {
                                 // When miles are shown, the mark is turned into whole kilometres
                                 // by rounding to the nearest integer. For example, 5 / 0.621371 ≈
-                                // 8.05, which gives 8. Each row's Distance column shows this
-                                // converted value.
+                                // 8.05, which gives 8. Each row's Distance column shows the mark
+                                // itself.
                                 distInKm = Convert.ToInt32(distInKm / 0.621371);
                             }
                             // On the first row the previous mark is 1 - f, so it is 0 for f = 1
@@ -294,7 +294,7 @@ namespace Challenger.UserTrainings
 
                             trainingStepsPages[_TablePagesCount].Add(new TrainingStep()
                             {
-                                Distance = distInKm.ToString(),
+                                Distance = i.ToString(),
                                 AvgSpeed = umSpeed,
                                 AvgPower = avgPower.ToString(),
                                 Altitude = alt.ToString(),

@@ -20,7 +20,7 @@ namespace Xamarin.Forms.Platform.Android
         static readonly TimeSpan PrintInterval = TimeSpan.FromSeconds(1);
 
         readonly List<object> _alerts = new List<object>();
-        readonly ConditionalWeakTable<Page, object> _renderers = new ConditionalWeakTable<Page, object>();
+        readonly ConditionalWeakTable<Element, object> _renderers = new ConditionalWeakTable<Element, object>();
         List<View> _items = new List<View>();
         Activity _activity;
         Xamarin.Forms.Application _application;
@@ -116,8 +116,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         // What the Android platform does for the pages it holds: they are platform-enabled (so alerts reach the
-        // screen), a page with an [ExportRenderer] gets its renderer when it first shows, and a page that comes
-        // into sight gets Appearing while the one it hides gets Disappearing. A popup hides nothing.
+        // screen), a page or view with an [ExportRenderer] gets its renderer when it first shows, and a page that
+        // comes into sight gets Appearing while the one it hides gets Disappearing. A popup hides nothing.
         void Update()
         {
             Page main = _application.MainPage;
@@ -163,6 +163,29 @@ namespace Xamarin.Forms.Platform.Android
                 Show(popup);
             }
             _popups = popups;
+            foreach (var page in popups.Concat(new[] { shown }))
+            {
+                Attach(page);
+            }
+        }
+
+        // The views of a page on screen get their renderers, once each.
+        void Attach(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                object renderer;
+                if (child is View view && !_renderers.TryGetValue(view, out renderer))
+                {
+                    renderer = Registrar.Registered.GetHandlerForObject<IElementRenderer>(view, _activity);
+                    _renderers.Add(view, renderer);
+                    if (renderer != null)
+                    {
+                        ((IElementRenderer)renderer).SetElement(view);
+                    }
+                }
+                Attach(child);
+            }
         }
 
         void Show(Page page)
@@ -270,6 +293,14 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 var view = child as View;
                 string line = view == null ? null : Describe(view);
+                // A grid made only of images (a number drawn as digit images, a row of indicators)
+                // prints as one unnumbered line of their file names.
+                var pictures = view is Grid && line == null ? Pictures(view) : null;
+                if (pictures != null && pictures.Count > 0)
+                {
+                    text.Append("   images: ").AppendLine(string.Join(" ", pictures));
+                    continue;
+                }
                 if (line != null)
                 {
                     items.Add(view);
@@ -314,12 +345,65 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     return "image: " + FileOf((ImageSource)source.GetValue(view));
                 }
+                // a tappable frame or header without a picture of its own shows as the images it holds
+                var icons = Images(view);
+                if (icons.Count > 0)
+                {
+                    return "image: " + string.Join(" ", icons);
+                }
             }
             return null;
         }
 
+        static List<string> Images(Element element)
+        {
+            var files = new List<string>();
+            foreach (var child in ((IElementController)element).LogicalChildren.OfType<VisualElement>().Where(v => v.IsVisible))
+            {
+                if (child is Image image)
+                {
+                    files.Add(FileOf(image.Source));
+                }
+                files.AddRange(Images(child));
+            }
+            return files;
+        }
+
+        // The file names of the visible images a view is made of, in order; null when it holds anything else.
+        static List<string> Pictures(View view)
+        {
+            if (view is Image image)
+            {
+                return view.GestureRecognizers.Count == 0 ? new List<string> { FileOf(image.Source) } : null;
+            }
+            if (!(view is Layout) || view.GestureRecognizers.Count > 0)
+            {
+                return null;
+            }
+            var files = new List<string>();
+            foreach (var child in ((IElementController)view).LogicalChildren.OfType<View>().Where(v => v.IsVisible))
+            {
+                var inner = Pictures(child);
+                if (inner == null)
+                {
+                    return null;
+                }
+                files.AddRange(inner);
+            }
+            return files;
+        }
+
+        static readonly ConditionalWeakTable<ImageSource, object> LoadedStreams = new ConditionalWeakTable<ImageSource, object>();
+
         static string FileOf(ImageSource source)
         {
+            // As Android's image renderer does, an image from a stream is read once when it is first shown
+            // (the app's stream factory runs then); the bytes are not drawn.
+            if (source is StreamImageSource streamSource && streamSource.Stream != null && !LoadedStreams.TryGetValue(source, out _))
+            {
+                LoadedStreams.Add(source, null);
+                streamSource.Stream(System.Threading.CancellationToken.None).ContinueWith(read => read.Result?.Dispose(), System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
+            }
             return (source as FileImageSource)?.File ?? source?.ToString() ?? "";
         }
 
