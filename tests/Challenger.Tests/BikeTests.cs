@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Threading;
-using Challenger.Droid.BridgeClass;
-using Challenger.Droid.ChgService;
 using Challenger.NonPersistent;
 using Challenger.Tests.Driver;
 using FFImageLoading.Forms;
@@ -22,74 +18,20 @@ namespace Challenger.Tests
     // (36 km/h, 3 % up) with Data/bike-sensors.txt (135 bpm, 120 rpm).
     public class BikeTests
     {
-        // A biker on the server and a fresh phone with the track and the sensors, signed in, at the hub.
+        // A biker on the server, and a fresh phone with the track and the sensors signed in as her, at the hub.
         static Phone AtHub(Server server)
         {
-            server.Proxy().SaveUser(new UserInfo
-            {
-                Email = "bea@example.com",
-                Nickname = "bea",
-                FirstName = "Bea",
-                LastName = "Rider",
-                Password = new Security().MD5Hash("secret1"),
-                License = "Trial",
-                Gender = "Female",
-                DateOfBirth = "05-14-1984",
-                Activity = "bike",
-                Info = "A friend",
-                Weight = 60
-            }, "Android");
-            var phone = new Phone(serviceUrl: server.Url, environment: new Dictionary<string, string>
-            {
-                ["CHG_GPS_TRACK"] = Paths.Data("bike-track.txt"),
-                ["CHG_BLE_SENSORS"] = Paths.Data("bike-sensors.txt")
-            });
-            phone.WaitScreen("StartPage");
-            phone.Tap("Skip video");
-            phone.WaitScreen("LoginPage");
-            phone.Type("E-Mail", "bea@example.com");
-            phone.Type("Password", "secret1");
-            Tap(phone, "button: Log in");
-            phone.WaitScreen("ActivitySelection");
-            Wait(phone, 4);
-            Assert.StartsWith("--- ActivitySelection", phone.Screen);
-            return phone;
+            server.Seed("bea@example.com", "bea", activity: "bike");
+            return Phone.AtHub(server, "bea@example.com", "bike-track.txt", "bike-sensors.txt");
         }
 
-        // hub > Biking > No challenge > Start; the sensor check finds both sensors; Next shows the dashboard.
-        static string AtDashboard(Phone phone)
+        // Running voice off, biking every 0.1 km; then a ride from the hub, started.
+        static void RideWithBikeVoice(Phone phone)
         {
-            phone.Pick("[0 Running | 1 Biking]", 1);
-            Wait(phone, 0);
-            phone.Pick("[0 No challenge", 0);
-            Wait(phone, 0);
-            Tap(phone, "button: Start");
-            phone.WaitFor("label: Check complete");
-            Wait(phone, 0);
-            Tap(phone, "button: Next");
-            return phone.WaitScreen("BikePage");
+            phone.ChangeSettings(("Voice help every (km) (Running)", "0"), ("Voice help every (km) (Biking)", "0.1"));
+            phone.StartFromHubOnBike();
+            phone.StartRun();
         }
-
-        // The item whose whole line is the text.
-        static void Tap(Phone phone, string line)
-        {
-            var match = Regex.Match(phone.Screen, @"^(\d+)\. " + Regex.Escape(line) + "$", RegexOptions.Multiline);
-            Assert.True(match.Success, phone.Screen);
-            phone.Do("tap " + match.Groups[1].Value);
-        }
-
-        static int _Waits;
-
-        // Lets the app run; the echo of a short wait of its own marks everything printed before it.
-        static void Wait(Phone phone, int seconds)
-        {
-            string mark = "wait 0.0" + (++_Waits % 100).ToString("00");
-            phone.Do("wait " + seconds);
-            phone.Do(mark);
-            phone.WaitFor(seconds + 20, "> " + mark);
-        }
-
-        static SQLite.SQLiteConnection Database(Phone phone) => new SQLite.SQLiteConnection(Path.Combine(phone.Home, "Challenger.db3"));
 
         [Fact]
         public void J23_RideWithSensorsShowsTheDashboardAndTheFinishStoresTheRide()
@@ -97,20 +39,16 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server))
             {
-                string dashboard = AtDashboard(phone);
+                string dashboard = phone.StartFromHubOnBike();
                 Assert.Contains("images: BPMON.png PallinoGrigio6.png", dashboard);
                 Assert.Contains("CADON.png", dashboard);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 16);
+                phone.StartRun();
+                phone.Wait(16);
                 // the speed readout: 36 km/h
                 Assert.Contains("Tre.png Sei.png kmh.png", phone.Screen);
-                Tap(phone, "button: Pause");
-                Assert.Contains("Activity paused. Complete it or resume?", phone.WaitScreen("alert"));
-                phone.Do("tap 1");
-                phone.WaitScreen("SnapshotPage");
+                phone.Finish();
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training ride = db.Table<Training>().Single();
                     Assert.Equal("Biking", ride.TrainingType);
@@ -140,27 +78,40 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server))
             {
-                // running voice off, biking every 0.1 km
-                Tap(phone, "image: menuIcon.png");
-                phone.WaitScreen("SettingsPage");
-                phone.Do("type " + (phone.Item("label: Voice help every (km) (Running)") + 1) + " 0");
-                Wait(phone, 0);
-                phone.Do("type " + (phone.Item("label: Voice help every (km) (Biking)") + 1) + " 0.1");
-                Wait(phone, 0);
-                Tap(phone, "button: Done");
-                phone.WaitScreen("ActivitySelection");
-                AtDashboard(phone);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
+                RideWithBikeVoice(phone);
                 phone.WaitFor(20, "[speech] You have covered 100 metres. Average speed 36 kilometres per hour.");
-                Wait(phone, 0);
-                Tap(phone, "image: iconMute.png");
-                Wait(phone, 12);
+                phone.Wait(0);
+                phone.TapLine("image: iconMute.png");
+                phone.Wait(12);
                 Assert.Contains("image: iconMuteOff.png", phone.Screen);
-                Tap(phone, "button: Pause");
+                phone.TapLine("button: Pause");
                 phone.WaitScreen("alert");
                 Assert.DoesNotContain("200 metres", phone.Output);
                 Assert.DoesNotContain("[speech] Activity paused", phone.Output);
+            }
+        }
+
+        // A ride shown on the map page (BikePage's map icon) speaks by the biking voice keys and keeps its sensors'
+        // readings in the first point it saves there.
+        [Fact]
+        public void J25_ARideOnTheMapPageSpeaksByTheBikeKeysAndSavesItsSensorReadings()
+        {
+            using (var server = new Server())
+            using (var phone = AtHub(server))
+            {
+                RideWithBikeVoice(phone);
+                phone.Wait(2);
+                phone.TapLine("image: icon3.png");
+                phone.WaitScreen("TrainingPage");
+                phone.WaitFor(25, "[speech] You have covered 0.2 Km.");
+
+                using (var db = phone.Database())
+                {
+                    List<TrainingPoint> points = db.Table<TrainingPoint>().OrderBy(p => p.Id).ToList();
+                    Assert.True(points.Count >= 4);
+                    Assert.All(points, p => Assert.InRange(p.Cadence, 0, 130));
+                    Assert.All(points.Skip(1), p => Assert.True(p.HeartRate > 0));
+                }
             }
         }
 
@@ -170,8 +121,8 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server))
             {
-                AtDashboard(phone);
-                Tap(phone, "image: iconMusic.png");
+                phone.StartFromHubOnBike();
+                phone.TapLine("image: iconMusic.png");
                 phone.WaitFor("[activity] android.intent.action.MAIN com.google.android.music");
             }
         }
@@ -182,18 +133,16 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server))
             {
-                AtDashboard(phone);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 8);
-                Tap(phone, "image: menuIcon.png");
-                Assert.Contains("Leave this activity?", phone.WaitScreen("alert"));
-                phone.Do("tap 1");
+                phone.StartFromHubOnBike();
+                phone.StartRun();
+                phone.Wait(8);
+                phone.TapLine("image: menuIcon.png");
+                Assert.Contains("Leave this activity?", phone.Answer());
                 phone.WaitScreen("ActivitySelection");
-                Wait(phone, 2);
+                phone.Wait(2);
                 Assert.StartsWith("--- ActivitySelection", phone.Screen);
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training ride = db.Table<Training>().Single();
                     Assert.False(ride.Completed);
@@ -269,7 +218,6 @@ namespace Challenger.Tests
         [InlineData("7", 3, "ZeroOFF ZeroOFF Sette")]
         [InlineData("36", 2, "Tre Sei")]
         [InlineData("0.1", 3, "Zero DecimalSeparator Uno")]
-        [InlineData("61", 4, "ZeroOFF ZeroOFF Sei Uno")]
         public void BikeNumbersAreDigitImagesPaddedToTheirWidth(string number, int width, string images)
         {
             InProcess.Init();

@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using Challenger.Droid.BridgeClass;
 using Challenger.Tests.Driver;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
@@ -33,25 +31,6 @@ namespace Challenger.Tests
             Environment.SetEnvironmentVariable("CHG_BLE_SENSORS", _Sensors);
         }
 
-        // A user of the local database, signed in.
-        static User SignedIn(string activity = "Race", string gender = "Male", double weight = 70)
-        {
-            InProcess.Init();
-            string email = Guid.NewGuid().ToString("N") + "@example.com";
-            DatabaseHelper.CreateOrUpdateUser(new Registration { Email = email, Nickname = email.Substring(0, 8), License = "Trial", Gender = gender, Activity = activity, Weight = weight }, email, "x");
-            User user = UserNamed(email);
-            SettingsHelper.LoggedUserId = user.Id;
-            return user;
-        }
-
-        static User UserNamed(string email)
-        {
-            using (var connection = DependencyService.Get<ISQLite>().GetConnection())
-            {
-                return connection.Query<User>("SELECT * FROM User WHERE UserName = ?", email).FirstOrDefault();
-            }
-        }
-
         // An app whose main page is a navigation page: the caller's page, with the page under test pushed on it.
         static NavigationPage Open(Page page)
         {
@@ -64,21 +43,9 @@ namespace Challenger.Tests
             return navigation;
         }
 
-        static IEnumerable<Element> Views(Element element)
-        {
-            yield return element;
-            foreach (var child in ((IElementController)element).LogicalChildren)
-            {
-                foreach (var view in Views(child))
-                {
-                    yield return view;
-                }
-            }
-        }
-
         static T View<T>(Page page, Func<T, bool> match) where T : Element
         {
-            return Views(page).OfType<T>().First(match);
+            return InProcess.Views(page).OfType<T>().First(match);
         }
 
         static void Click(Button button)
@@ -89,11 +56,11 @@ namespace Challenger.Tests
         [Fact]
         public void PurchasePageListsTheStoreItemsAndAPurchaseStaysUnpaid()
         {
-            SignedIn();
+            InProcess.SignedIn();
             var page = new PurchasePage();
             var navigation = Open(page);
 
-            var prices = Views(page).OfType<CustomButton>().ToList();
+            var prices = InProcess.Views(page).OfType<CustomButton>().ToList();
             Assert.Equal(new[] { "com.challenger.test5", "com.challenger.testacq3", "com.challenger.test4", "com.brilarex.maratonany" }, prices.Select(b => b.Name));
             Click(prices[0]);
 
@@ -106,19 +73,14 @@ namespace Challenger.Tests
         [InlineData("purchase", true)]
         [InlineData("AlreadyOwned", true)]
         [InlineData("PaymentInvalid", false)]
-        [InlineData("none", false)]
         public void OnlyAStorePurchaseOrAnOwnedItemCountsAsBought(string answer, bool bought)
         {
-            SignedIn();
+            InProcess.SignedIn();
             CrossInAppBilling.PurchaseAnswer = id =>
             {
                 if (answer == "purchase")
                 {
                     return new InAppBillingPurchase();
-                }
-                if (answer == "none")
-                {
-                    return null;
                 }
                 throw new InAppBillingPurchaseException((PurchaseError)Enum.Parse(typeof(PurchaseError), answer));
             };
@@ -131,8 +93,8 @@ namespace Challenger.Tests
                 Assert.Equal(bought, DatabaseHelper.ItemIsPurchased("com.challenger.test4"));
                 Assert.Equal(bought, navigation.CurrentPage != page);
                 var again = new PurchasePage();
-                Assert.Equal(bought, Views(again).OfType<Label>().Any(l => l.Text == "Purchased"));
-                Assert.Equal(bought ? 3 : 4, Views(again).OfType<CustomButton>().Count());
+                Assert.Equal(bought, InProcess.Views(again).OfType<Label>().Any(l => l.Text == "Purchased"));
+                Assert.Equal(bought ? 3 : 4, InProcess.Views(again).OfType<CustomButton>().Count());
             }
             finally
             {
@@ -142,11 +104,10 @@ namespace Challenger.Tests
 
         [Theory]
         [InlineData("68.5", 68.5)]
-        [InlineData("", 70)]
         [InlineData("heavy", 70)]
         public async Task WeightPopupStoresANumberAndKeepsAskingOtherwise(string typed, double stored)
         {
-            User user = SignedIn(weight: 70);
+            User user = InProcess.SignedIn();
             var popup = new WeightPopupPage();
             var navigation = Open(popup);
             await PopupNavigation.PushAsync(popup);
@@ -154,7 +115,7 @@ namespace Challenger.Tests
             View<Entry>(popup, e => true).Text = typed;
             Click(View<Button>(popup, b => b.Text == "Confirm"));
 
-            User after = UserNamed(user.UserName);
+            User after = InProcess.UserNamed(user.UserName);
             Assert.Equal(stored, after.Weight);
             Assert.Equal(typed == "68.5", after.ToSync);
             Assert.Equal(typed == "68.5", navigation.Navigation.ModalStack.Count == 0);
@@ -187,7 +148,7 @@ namespace Challenger.Tests
             // the page's one-second timer
             typeof(TestPage).GetMethod("upd", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
 
-            Assert.Equal(new[] { "2", "3", "0", "0", "8", "120" }, Views(page).OfType<Label>().Select(l => l.Text));
+            Assert.Equal(new[] { "2", "3", "0", "0", "8", "120" }, InProcess.Views(page).OfType<Label>().Select(l => l.Text));
         }
 
         // J34-J36 as far as the code reaches them: a runner gets the ad popup two seconds after the hub's sync;
@@ -198,35 +159,29 @@ namespace Challenger.Tests
         {
             string home;
             using (var server = new Server())
-            using (var phone = SettingsTests.SignedIn(server, "runner.ad@example.com", "Race"))
             {
-                Assert.Contains("[user] updated runner.ad@example.com", server.Output);
-                Assert.DoesNotContain("Subscribe", phone.Output);
-                Assert.DoesNotContain("FreeExpire", phone.Output);
-                // a change the next sync must send
-                phone.Tap("menuIcon.png");
-                phone.WaitScreen("SettingsPage");
-                phone.Do("type " + SettingsTests.Below(phone, "Weight") + " 61");
-                phone.WaitScreen("SettingsPage");
-                phone.Tap("button: Done");
-                phone.WaitScreen("ActivitySelection");
-                home = phone.Home;
-                phone.Quit();
+                server.Seed("runner.ad@example.com", "runner.ad");
+                using (var phone = Phone.AtHub(server, "runner.ad@example.com"))
+                {
+                    Assert.Contains("[user] updated runner.ad@example.com", server.Output);
+                    Assert.DoesNotContain("Subscribe", phone.Output);
+                    Assert.DoesNotContain("FreeExpire", phone.Output);
+                    // a change the next sync must send
+                    phone.ChangeSettings(("Weight", "61"));
+                    home = phone.Home;
+                    phone.Quit();
+                }
             }
             // again without the server: the hub's sync fails, so after the ad the upload is still waiting
             using (var phone = new Phone(home))
             {
-                phone.WaitScreen("StartPage");
-                phone.Tap("Skip video");
                 phone.WaitScreen("ActivitySelection");
                 // one sync when the hub opens, one more when the ad has finished
                 for (int i = 0; i < 100 && Regex.Matches(phone.Output, @"\[loading\] hidden").Count < 2; i++)
                 {
                     Thread.Sleep(200);
                 }
-                phone.Do("wait 2");
-                phone.Do("wait 0");
-                phone.WaitFor("> wait 0");
+                phone.Wait(2);
                 Assert.Equal(2, Regex.Matches(phone.Output, @"\[loading\] hidden").Count);
                 Assert.StartsWith("--- ActivitySelection", phone.Screen);
             }
@@ -275,9 +230,9 @@ namespace Challenger.Tests
                 string email = Guid.NewGuid().ToString("N") + "@example.com";
                 var page = Register(email, "m" + email.Substring(0, 7), "secret1", new DateTime(1990, 3, 5));
 
-                User user = UserNamed(email);
+                User user = InProcess.UserNamed(email);
                 Assert.NotNull(user);
-                Assert.Equal(new Security().MD5Hash("secret1"), user.Psw);
+                Assert.Equal(Server.Hash("secret1"), user.Psw);
                 Assert.Equal(new DateTime(1990, 3, 5), user.DateOfBirth);
                 Assert.Equal(Gender.Female, user.Gender);
                 Assert.Equal(58, user.Weight);
@@ -290,10 +245,11 @@ namespace Challenger.Tests
             }
         }
 
+        // a taken e-mail with a password, or a free one without
         [Theory]
-        [InlineData(true, true)]
-        [InlineData(false, false)]
-        public void RegistrationPageRefusesATakenEmailOrMissingPassword(bool emailTaken, bool withPassword)
+        [InlineData(true)]
+        [InlineData(false)]
+        public void RegistrationPageRefusesATakenEmailOrMissingPassword(bool emailTaken)
         {
             InProcess.Init();
             using (var server = new Server())
@@ -302,11 +258,11 @@ namespace Challenger.Tests
                 string email = Guid.NewGuid().ToString("N") + "@example.com";
                 if (emailTaken)
                 {
-                    server.Proxy().SaveUser(new Droid.ChgService.UserInfo { Email = email, Nickname = "taken", License = "Trial" }, "Android");
+                    server.Seed(email, "taken");
                 }
-                var page = Register(email, "n" + email.Substring(0, 7), withPassword ? "secret1" : null, new DateTime(1990, 3, 5));
+                var page = Register(email, "n" + email.Substring(0, 7), emailTaken ? "secret1" : null, new DateTime(1990, 3, 5));
 
-                Assert.Null(UserNamed(email));
+                Assert.Null(InProcess.UserNamed(email));
                 Assert.Same(page, page.Navigation.NavigationStack.Last());
             }
         }

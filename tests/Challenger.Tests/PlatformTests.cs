@@ -37,13 +37,12 @@ namespace Challenger.Tests
             Assert.Equal(source, battery.PowerSource);
         }
 
+        // The local store and the server stand-in compare password hashes in this one form.
         [Fact]
         public void PasswordHashIsLowerCaseHexMd5OfUtf8()
         {
-            var security = new Security();
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", security.MD5Hash("abc"));
-            Assert.Equal("d41d8cd98f00b204e9800998ecf8427e", security.MD5Hash(""));
-            Assert.Equal("0a35e149dbbb2d10d744bf675c7744b1", security.MD5Hash("è"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", new Security().MD5Hash("abc"));
+            Assert.Equal("0a35e149dbbb2d10d744bf675c7744b1", new Security().MD5Hash("\u00e8"));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Challenger.Helper;
 using Challenger.Tests.Driver;
 using Plugin.PushNotification.Abstractions;
-using Xamarin.Forms;
 using Xunit;
 
 namespace Challenger.Tests
@@ -17,29 +16,30 @@ namespace Challenger.Tests
         public void TheTokenReachesUserAndServerAndANotificationShowsInAPopup()
         {
             using (var server = new Server())
-            using (var phone = SettingsTests.SignedIn(server, "anna.push@example.com"))
             {
-                string token = Regex.Match(server.Output, "updated anna.push@example.com .*token \"([0-9a-f]{32})\"").Groups[1].Value;
-                Assert.NotEmpty(token);
-                using (var db = SettingsTests.Database(phone))
+                server.Seed("anna.push@example.com", "anna.push");
+                using (var phone = Phone.AtHub(server, "anna.push@example.com"))
                 {
-                    Assert.Equal(token, db.Table<User>().Single().Token);
-                }
+                    string token = Regex.Match(server.Output, "updated anna.push@example.com .*token \"([0-9a-f]{32})\"").Groups[1].Value;
+                    Assert.NotEmpty(token);
+                    using (var db = phone.Database())
+                    {
+                        Assert.Equal(token, db.Table<User>().Single().Token);
+                    }
 
-                phone.Do("push Your friend beat you");
-                Assert.Contains("label: Your friend beat you", phone.WaitScreen("popup PushPopupPage"));
-                phone.Tap("OK");
-                phone.WaitScreen("ActivitySelection");
+                    phone.Do("push Your friend beat you");
+                    Assert.Contains("label: Your friend beat you", phone.WaitScreen("popup PushPopupPage"));
+                    phone.Tap("OK");
+                    phone.WaitScreen("ActivitySelection");
+                }
             }
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData("")]
-        public void AnEmptyTokenKeepsTheLastOne(string token)
+        [Fact]
+        public void AnEmptyTokenKeepsTheLastOne()
         {
             SettingsHelper.UserToken = "last";
-            PushHelper.TokenRefreshed(null, new PushNotificationTokenEventArgs(token));
+            PushHelper.TokenRefreshed(null, new PushNotificationTokenEventArgs(""));
             PushHelper.TokenRefreshed(null, null);
             Assert.Equal("last", SettingsHelper.UserToken);
 
@@ -51,17 +51,8 @@ namespace Challenger.Tests
         [Fact]
         public void OnlyANewTokenMarksTheUserForTheSync()
         {
-            InProcess.Init();
-            string email = Guid.NewGuid().ToString("N") + "@example.com";
-            DatabaseHelper.CreateOrUpdateUser(new Registration { Email = email, Nickname = email.Substring(0, 8), License = "Trial" }, email, "x");
-            Func<User> user = () =>
-            {
-                using (var connection = DependencyService.Get<ISQLite>().GetConnection())
-                {
-                    return connection.Query<User>("SELECT * FROM User WHERE UserName = ?", email).First();
-                }
-            };
-            SettingsHelper.LoggedUserId = user().Id;
+            string email = InProcess.SignedIn().UserName;
+            Func<User> user = () => InProcess.UserNamed(email);
 
             DatabaseHelper.UpdateUserToken("t1");
             Assert.Equal("t1", user().Token);

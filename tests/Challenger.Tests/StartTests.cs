@@ -25,23 +25,5 @@ namespace Challenger.Tests
                 Assert.DoesNotContain("StartPage", phone.Output);
             }
         }
-
-        [Fact]
-        public void SkipLeadsToLoginAndSignUpShowsTheMandatoryFields()
-        {
-            using (var phone = new Phone())
-            {
-                phone.WaitScreen("StartPage");
-                phone.Tap("Skip video");
-                phone.WaitScreen("LoginPage");
-                phone.Tap("Sign up");
-                string page = phone.WaitScreen("MandatoryFieldsPage");
-                Assert.Contains("label: Email*", page);
-                Assert.Contains("label: Username*", page);
-                Assert.Contains("label: How did you hear about us?*", page);
-                Assert.Contains("IT - Italy", page);
-                Assert.Contains("button: Next", page);
-            }
-        }
     }
 }

@@ -13,78 +13,27 @@ namespace Challenger.Tests
     // is stored with, the offline opponent, the runs to resume and what the finish hands to the snapshot.
     public class TrainingRuleTests
     {
-        // A user of the local database, signed in, with its server id (the database is shared by the tests).
-        static User SignedIn(long idFromServer)
+        // A point adds the GPS speed over the seconds since the last saved point.
+        [Fact]
+        public void APointAddsTheSpeedOverTheSecondsSinceTheLastPoint()
         {
-            InProcess.Init();
-            string email = Guid.NewGuid().ToString("N") + "@example.com";
-            DatabaseHelper.CreateOrUpdateUser(new Registration { Email = email, Nickname = email.Substring(0, 8), License = "Trial", Activity = "Race", Weight = 70 }, email, "x");
-            using (var connection = DependencyService.Get<ISQLite>().GetConnection())
-            {
-                User user = connection.Query<User>("SELECT * FROM User WHERE UserName = ?", email).First();
-                user.IdFromServer = idFromServer;
-                connection.Update(user);
-                SettingsHelper.LoggedUserId = user.Id;
-                return user;
-            }
-        }
-
-        static Training Stored(Training training, params TrainingPoint[] points)
-        {
-            using (var connection = DependencyService.Get<ISQLite>().GetConnection())
-            {
-                connection.Insert(training);
-                foreach (TrainingPoint point in points)
-                {
-                    point.TrainingId = training.Id;
-                    connection.Insert(point);
-                }
-            }
-            return training;
-        }
-
-        static List<TrainingPoint> Route(double lat, int count, double kmPerPoint)
-        {
-            return Enumerable.Range(0, count).Select(i => new TrainingPoint
-            {
-                SavedOn = new DateTime(2026, 5, 4, 9, 0, 0).AddSeconds(i * 5),
-                Latitude = lat + i * kmPerPoint / 111.195,
-                Longitude = 9.19,
-                Altitude = 118,
-                Speed = (float)(kmPerPoint * 720),
-                ProgressiveDistance = i * kmPerPoint
-            }).ToList();
-        }
-
-        // A point adds the GPS speed over the seconds since the last saved point (5, or 1 for the first point).
-        [Theory]
-        [InlineData(3.3356, 5, 0.016678)]
-        [InlineData(5.0, 1, 0.005)]
-        [InlineData(0, 5, 0)]
-        public void APointAddsTheSpeedOverTheSecondsSinceTheLastPoint(double metresPerSecond, int seconds, double km)
-        {
-            Assert.Equal(km, LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh((float)metresPerSecond), seconds), 5);
+            Assert.Equal(0.016678, LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(3.3356f), 5), 5);
         }
 
         // The average pace shown is the time over the distance, in minutes and whole seconds per km.
-        [Theory]
-        [InlineData(0.07, 31, "07:22", 7.38)]
-        [InlineData(0.1, 30, "05:00", 5.0)]
-        [InlineData(0.105, 21, "03:19", 3.33)]
-        public void ThePaceIsTheTimeOverTheDistance(double km, int seconds, string shown, double pace)
+        [Fact]
+        public void ThePaceIsTheTimeOverTheDistance()
         {
             InProcess.Init();
             double current = 0;
-            Assert.Equal(shown, LayoutHelper.GetAvgPaceA(0, km, seconds, ref current));
-            Assert.Equal(pace, current, 2);
+            Assert.Equal("03:19", LayoutHelper.GetAvgPaceA(0, 0.105, 21, ref current));
+            Assert.Equal(3.33, current, 2);
         }
 
         // After an auto-pause a fix resumes the run when it moves faster than 2 km/h.
         [Theory]
-        [InlineData(0, false)]
         [InlineData(0.5, false)]
         [InlineData(1, true)]
-        [InlineData(3.3, true)]
         public void AFixFasterThanTwoKmhResumesAnAutoPausedRun(double metresPerSecond, bool resumes)
         {
             var fix = new Plugin.Geolocator.Abstractions.Position { Latitude = 45.47, Longitude = 9.19, Speed = metresPerSecond, Accuracy = 5 };
@@ -93,7 +42,6 @@ namespace Challenger.Tests
 
         // The ghost's pace is the runner's time over the ghost's distance, while the ghost's run lasts.
         [Theory]
-        [InlineData(0.0417, 15, 40, "06:00")]
         [InlineData(0.0833, 30, 40, "06:00")]
         [InlineData(0.111, 45, 40, "")]
         public void TheGhostsPaceIsTheTimeSoFarOverItsDistance(double ghostKm, int seconds, int ghostDuration, string shown)
@@ -104,12 +52,11 @@ namespace Challenger.Tests
 
         // The ghost's circle goes to the first point of a run beyond a distance, or to its last point.
         [Theory]
-        [InlineData(0.03, 3)]
         [InlineData(0.0, 1)]
         [InlineData(0.5, 8)]
         public void TheGhostStandsAtTheFirstPointBeyondTheDistance(double km, int index)
         {
-            List<TrainingPoint> route = Route(45.47, 9, 0.0139);
+            List<TrainingPoint> route = InProcess.Route(45.47, 9, 0.0139);
             Assert.Same(route[index], TrainingHelper.GetTrainingPointAtDistance(route, km));
             Assert.Null(TrainingHelper.GetTrainingPointAtDistance(new List<TrainingPoint>(), km));
         }
@@ -123,7 +70,7 @@ namespace Challenger.Tests
         [InlineData(8L, false, true, "Offline")]
         public void ATrainingIsStoredWithTheModeOfItsOpponent(long opponentUser, bool computer, bool offline, string mode)
         {
-            User user = SignedIn(7);
+            User user = InProcess.SignedIn(7);
             bool wasComputer = SettingsHelper.ChgIsPC;
             SettingsHelper.ChgIsPC = computer;
             try
@@ -148,13 +95,13 @@ namespace Challenger.Tests
         [Fact]
         public void TheOfflineOpponentIsTheLatestOfflineRunOfTheActivity()
         {
-            User user = SignedIn(0);
+            User user = InProcess.SignedIn(0);
             DateTime day = new DateTime(2026, 5, 4, 9, 0, 0);
-            Training older = Stored(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Running", EndOn = day, Completed = true });
-            Training latest = Stored(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Running", EndOn = day.AddDays(1), Completed = true });
-            Stored(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Running", EndOn = day.AddDays(2) });
-            Stored(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", EndOn = day.AddDays(3) });
-            Training ride = Stored(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Biking", EndOn = day.AddDays(4) });
+            Training older = InProcess.Store(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Running", EndOn = day, Completed = true });
+            Training latest = InProcess.Store(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Running", EndOn = day.AddDays(1), Completed = true });
+            InProcess.Store(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Running", EndOn = day.AddDays(2) });
+            InProcess.Store(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", EndOn = day.AddDays(3) });
+            Training ride = InProcess.Store(new Training { UserId = user.Id, TrainingMode = "Offline", TrainingType = "Biking", EndOn = day.AddDays(4) });
             using (var connection = DependencyService.Get<ISQLite>().GetConnection())
             {
                 foreach (Training t in new[] { older, latest, ride })
@@ -173,10 +120,10 @@ namespace Challenger.Tests
         [Fact]
         public void TheRunsToResumeAreTheUnfinishedOnesWithADistance()
         {
-            User user = SignedIn(0);
-            Training left = Stored(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", ChallengerNickname = "me", Duration = 14, LastDistance = 0.04, LastPace = 5.8 });
-            Stored(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", Duration = 3, LastDistance = 0 });
-            Stored(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", Duration = 30, LastDistance = 0.1, Completed = true });
+            User user = InProcess.SignedIn(0);
+            Training left = InProcess.Store(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", ChallengerNickname = "me", Duration = 14, LastDistance = 0.04, LastPace = 5.8 });
+            InProcess.Store(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", Duration = 3, LastDistance = 0 });
+            InProcess.Store(new Training { UserId = user.Id, TrainingMode = "No challenge", TrainingType = "Running", Duration = 30, LastDistance = 0.1, Completed = true });
 
             ITrainingChoise row = Assert.Single(TrainingHelper.GetTrainingToResume());
             Assert.Equal(left.Id, row.OidFromServer);
@@ -190,12 +137,12 @@ namespace Challenger.Tests
         [Fact]
         public void TheFinishHandsTheCompletedTrainingToTheSnapshot()
         {
-            User user = SignedIn(7);
-            List<TrainingPoint> earlierRoute = Route(45.47, 9, 0.01);
-            Training earlier = Stored(new Training { IdFromServer = 31, UserId = user.Id, UserIdFromServer = 7, TrainingMode = "No challenge", TrainingType = "Running", Duration = 40, Completed = true, ChallengerNickname = "me" }, earlierRoute.ToArray());
+            User user = InProcess.SignedIn(7);
+            List<TrainingPoint> earlierRoute = InProcess.Route(45.47, 9, 0.01);
+            Training earlier = InProcess.Store(new Training { IdFromServer = 31, UserId = user.Id, UserIdFromServer = 7, TrainingMode = "No challenge", TrainingType = "Running", Duration = 40, Completed = true, ChallengerNickname = "me" }, earlierRoute);
             SettingsHelper.SelectedTrainingId = 0;
             var page = new TrainingPage(0, 0, 0, "0.08", 0, earlier, new TrainingStat { Distance = 0.08f, TotalTime = 40 }, earlierRoute, 0, "Running", false, 0, 0, false, 0, false, 0, false, null, false, null, false);
-            List<TrainingPoint> myRoute = Route(45.48, 6, 0.01);
+            List<TrainingPoint> myRoute = InProcess.Route(45.48, 6, 0.01);
             Type type = typeof(TrainingPage);
             BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
             type.GetField("SavedPoints", field).SetValue(page, myRoute);

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Challenger.Droid.BridgeClass;
 using Challenger.Droid.ChgService;
 using Challenger.Tests.Driver;
 using Xunit;
@@ -14,27 +13,9 @@ namespace Challenger.Tests
     // Running from the hub (J9): a free run (J16), offline (J17), racing the latest offline run (J18), racing a past run
     // found on the server (J19), resuming (J21), the map screen (J22), the bars (J24), voice (J25), music (J26) and
     // leaving a run (J27). The phone runs the tracks in Data/: run-25s (12 km/h), run-fast-24s (18 km/h), run-stop-go
-    // (12 km/h with a 10 s stop), bike-track with bike-sensors for a ride; bob-40s and bob-90s (10 km/h) are the runs
-    // another user uploaded.
+    // (12 km/h with a 10 s stop); bob-40s and bob-90s (10 km/h) are the runs another user uploaded.
     public class TrainingTests
     {
-        static readonly string Hash = new Security().MD5Hash("secret1");
-
-        static int SeedUser(Server server, string email, string nickname)
-        {
-            return server.Proxy().SaveUser(new UserInfo
-            {
-                Email = email,
-                Nickname = nickname,
-                FirstName = nickname,
-                LastName = "Runner",
-                Password = Hash,
-                License = "Trial",
-                Activity = "Race",
-                Weight = 70
-            }, "Android");
-        }
-
         // A run stored on the server as its owner's app uploads it after a sync: a point every 5 s of the track, each
         // with the distance so far (km) and the speed (km/h).
         static void SeedRun(Server server, int userOid, string track, DateTime start)
@@ -91,98 +72,29 @@ namespace Challenger.Tests
         // ann on the server, and a fresh phone running the track, signed in as ann, at the hub.
         static Phone AtHub(Server server, string track)
         {
-            SeedUser(server, "ann@example.com", "ann");
-            var phone = new Phone(serviceUrl: server.Url, environment: new Dictionary<string, string> { ["CHG_GPS_TRACK"] = Paths.Data(track) });
-            phone.WaitScreen("StartPage");
-            phone.Tap("Skip video");
-            phone.WaitScreen("LoginPage");
-            phone.Type("E-Mail", "ann@example.com");
-            phone.Type("Password", "secret1");
-            Tap(phone, "button: Log in");
-            phone.WaitScreen("ActivitySelection");
-            Wait(phone, 4);
-            // the ad popup after a sign-in, if any
-            while (phone.Screen.StartsWith("--- popup"))
-            {
-                phone.Do("back");
-                Wait(phone, 1);
-            }
-            Assert.StartsWith("--- ActivitySelection", phone.Screen);
-            return phone;
+            server.Seed("ann@example.com", "ann");
+            return Phone.AtHub(server, "ann@example.com", track);
         }
 
-        // hub > opponent mode > Start (or Find opponent ...), with the typed filters.
-        static string StartFromHub(Phone phone, int mode, string opponent = null, string pace = null, string distance = null)
+        // bob on the server, with a run of the track three hours ago.
+        static void SeedBob(Server server, string track)
         {
-            phone.Pick("[0 No challenge", mode);
-            Wait(phone, 0);
-            if (opponent != null)
-            {
-                TypeUnder(phone, "label: Opponent", opponent);
-            }
-            if (pace != null)
-            {
-                TypeUnder(phone, "label: Pace", pace);
-            }
-            if (distance != null)
-            {
-                TypeUnder(phone, "label: Distance (Km)", distance);
-            }
-            Wait(phone, 0);
-            string button = Regex.Match(phone.Screen, @"^\d+\. (button: (Start|Find opponent|Load my training|Resume Activity))$", RegexOptions.Multiline).Groups[1].Value;
-            Tap(phone, button);
-            if (mode == 0 || mode == 4 || mode == 5)
-            {
-                return phone.WaitScreen("TrainingPage");
-            }
-            // WelcomePage greets with an alert
-            phone.WaitScreen("alert");
-            phone.Do("tap 1");
-            return phone.WaitScreen("WelcomePage");
+            SeedRun(server, server.Seed("bob@example.com", "bob"), track, DateTime.Now.AddHours(-3));
         }
 
-        // The item whose whole line is the text.
-        static void Tap(Phone phone, string line)
+        // hub > a real user > bob's run > Start: the training page of the race.
+        static void RaceBob(Phone phone)
         {
-            phone.Do("tap " + Number(phone, line));
-        }
-
-        static int Number(Phone phone, string line)
-        {
-            var match = Regex.Match(phone.Screen, @"^(\d+)\. " + Regex.Escape(line) + "$", RegexOptions.Multiline);
-            Assert.True(match.Success, "no [" + line + "] on\n" + phone.Screen);
-            return int.Parse(match.Groups[1].Value);
-        }
-
-        // The entry printed right under the label.
-        static void TypeUnder(Phone phone, string label, string text)
-        {
-            phone.Do("type " + (Number(phone, label) + 1) + " " + text);
-        }
-
-        // Lets the app run; the echo of the no-op command marks everything printed before it.
-        static void Wait(Phone phone, int seconds)
-        {
-            phone.Do("wait " + seconds);
-            phone.Do("wait 0");
-            phone.WaitFor(seconds + 20, "> wait 0");
-        }
-
-        // Pause, then Complete in the pause dialog: the snapshot follows.
-        static void Finish(Phone phone)
-        {
-            Tap(phone, "button: Pause");
-            Assert.Contains("Activity paused. Complete it or resume?", phone.WaitScreen("alert"));
-            phone.Do("tap 1");
-            phone.WaitScreen("SnapshotPage");
+            phone.StartFromHub(2, opponent: "bob");
+            phone.TapLine("label: bob");
+            phone.TapLine("button: Start");
+            phone.WaitScreen("TrainingPage");
         }
 
         static void Shows(string screen, string pattern)
         {
             Assert.True(Regex.IsMatch(screen, pattern), "no [" + pattern + "] on\n" + screen);
         }
-
-        static SQLite.SQLiteConnection Database(Phone phone) => new SQLite.SQLiteConnection(Path.Combine(phone.Home, "Challenger.db3"));
 
         [Fact]
         public void J9_TheHubShowsTheFieldsOfEachOpponentModeAndOpensMyTrainings()
@@ -197,7 +109,7 @@ namespace Challenger.Tests
                 Assert.Contains("button: Start", hub);
 
                 phone.Pick("[0 No challenge", 2);
-                string real = phone.WaitScreen("ActivitySelection");
+                string real = phone.Screen;
                 Assert.Contains("label: Opponent\n", real);
                 Assert.Contains("label: Pace", real);
                 Assert.Contains("label: Duration", real);
@@ -205,14 +117,14 @@ namespace Challenger.Tests
                 Assert.Contains("button: Find opponent", real);
 
                 phone.Pick("[0 No challenge", 1);
-                string myself = phone.WaitScreen("ActivitySelection");
+                string myself = phone.Screen;
                 Assert.DoesNotContain("label: Opponent\n", myself);
                 Assert.Contains("button: Load my training", myself);
 
                 phone.Pick("[0 No challenge", 6);
-                Assert.Contains("button: Resume Activity", phone.WaitScreen("ActivitySelection"));
+                Assert.Contains("button: Resume Activity", phone.Screen);
 
-                Tap(phone, "button: My trainings");
+                phone.TapLine("button: My trainings");
                 Assert.Contains("label: Select a training", phone.WaitScreen("UserPreviousTrainings"));
             }
         }
@@ -223,23 +135,22 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-fast-24s.txt"))
             {
-                StartFromHub(phone, 0);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 16);
+                phone.StartFromHub(0);
+                phone.StartRun();
+                phone.Wait(16);
                 // time, speed (km/h) and average pace (min/km) of the runner, none for an opponent
                 string running = phone.Screen;
                 Shows(running, @"\d+\. label: 0:00:1\d\n\d+\. label: Duration \(h:mm:ss\)\n\d+\. label: 0:00:00");
                 Shows(running, @"\d+\. label: 018\.0\n\d+\. label: Speed \(Kmh\)\n\d+\. label: 00\.00");
                 Shows(running, @"\d+\. label: 0[34]:\d\d\n\d+\. label: Avg pace \(min/Km\)\n\d+\. label: 00:00");
-                Wait(phone, 10);
+                phone.Wait(10);
                 // and the distance (km), a tenth shown once passed
                 Shows(phone.Screen, @"\d+\. label: 000\.1\n\d+\. label: Distance \(Km\)\n\d+\. label: 000\.0");
                 Assert.Contains("[screen] kept on", phone.Output);
-                Finish(phone);
+                phone.Finish();
                 Assert.Contains("[speech] Finish", phone.Output);
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training run = db.Table<Training>().Single();
                     Assert.True(run.Completed);
@@ -267,13 +178,12 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-25s.txt"))
             {
-                StartFromHub(phone, 4);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 8);
-                Finish(phone);
+                phone.StartFromHub(4);
+                phone.StartRun();
+                phone.Wait(8);
+                phone.Finish();
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training run = db.Table<Training>().Single();
                     Assert.True(run.Completed);
@@ -291,7 +201,7 @@ namespace Challenger.Tests
             using (var phone = AtHub(server, "run-25s.txt"))
             {
                 // the latest offline run: 0.25 km in 90 s
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     User ann = db.Table<User>().Single();
                     var earlier = new Training { UserId = ann.Id, UserIdFromServer = ann.IdFromServer, TrainingMode = "Offline", TrainingType = "Running", StartOn = DateTime.Now.AddDays(-1), EndOn = DateTime.Now.AddDays(-1).AddSeconds(90), Duration = 90, MyDistance = 0.25, LastDistance = 0.25, ChallengerNickname = "ann", Completed = true };
@@ -302,15 +212,14 @@ namespace Challenger.Tests
                     }
                     db.Insert(new TrainingStat { TrainingId = earlier.Id, Distance = 0.25f, TotalTime = 90, AvSpeed = 10, AvPace = 6 });
                 }
-                StartFromHub(phone, 5);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 7);
-                Finish(phone);
+                phone.StartFromHub(5);
+                phone.StartRun();
+                phone.Wait(7);
+                phone.Finish();
                 // 7 s at 12 km/h against 7 s at 10 km/h
                 Assert.Contains("[speech] You won!", phone.Output);
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training race = db.Table<Training>().OrderByDescending(t => t.Id).First();
                     Assert.True(race.Completed);
@@ -328,16 +237,15 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-25s.txt"))
             {
-                int bob = SeedUser(server, "bob@example.com", "bob");
-                SeedRun(server, bob, "bob-40s.txt", DateTime.Now.AddHours(-3));
-                string found = StartFromHub(phone, 2, opponent: "bob");
+                SeedBob(server, "bob-40s.txt");
+                string found = phone.StartFromHub(2, opponent: "bob");
                 Shows(found, @"\d+\. label: bob\n\d+\. label: \d\d\.\d\d\.\d\d / \d\d:\d\d\n\d+\. label: 0\.11\n\d+\. label: 06'00""");
-                Tap(phone, "label: bob");
-                Tap(phone, "button: Start");
+                phone.TapLine("label: bob");
+                phone.TapLine("button: Start");
                 string page = phone.WaitScreen("TrainingPage");
                 Assert.Contains("label: bob / ", page);
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     // the download: bob's run, its 9 points and its stat; the race points at it
                     Training ghost = db.Table<Training>().Single(t => t.IdFromServer == 1);
@@ -350,16 +258,15 @@ namespace Challenger.Tests
                     Assert.Equal(0.111, race.InitialTotalDistance, 3);
                 }
 
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
+                phone.StartRun();
                 server.WaitFor("[push] not sent, bob has no push token: ann is challenging your training");
-                Wait(phone, 16);
+                phone.Wait(16);
                 // the ghost's speed and its pace so far
                 Shows(phone.Screen, @"\d+\. label: 012\.0\n\d+\. label: Speed \(Kmh\)\n\d+\. label: 010\.0");
                 Shows(phone.Screen, @"\d+\. label: Avg pace \(min/Km\)\n\d+\. label: 0[56]:\d\d");
-                Finish(phone);
+                phone.Finish();
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training race = db.Table<Training>().Single(t => t.ChallengerWith == 1);
                     Assert.True(race.Completed);
@@ -380,10 +287,9 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-25s.txt"))
             {
-                int bob = SeedUser(server, "bob@example.com", "bob");
-                SeedRun(server, bob, "bob-40s.txt", DateTime.Now.AddHours(-3));
+                SeedBob(server, "bob-40s.txt");
                 SeedRun(server, 1, "run-25s.txt", DateTime.Now.AddHours(-2));
-                string found = StartFromHub(phone, mode, opponent, pace, distance);
+                string found = phone.StartFromHub(mode, opponent, pace, distance);
                 Assert.Contains(row, found);
                 Assert.Equal(row == "label: bob" ? 1 : 0, Regex.Matches(found, "label: bob$", RegexOptions.Multiline).Count);
             }
@@ -397,7 +303,7 @@ namespace Challenger.Tests
             {
                 // a run left after 14 s and 0.04 km, as leaving the map page keeps it (J27)
                 Training left;
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     User ann = db.Table<User>().Single();
                     DateTime start = DateTime.Now.AddMinutes(-10);
@@ -409,19 +315,19 @@ namespace Challenger.Tests
                     }
                 }
 
-                string list = StartFromHub(phone, 6);
+                string list = phone.StartFromHub(6);
                 Shows(list, @"\d+\. label: ann\n\d+\. label: .*\n\d+\. label: 0\.04");
-                Tap(phone, "label: ann");
-                Tap(phone, "button: Start");
+                phone.TapLine("label: ann");
+                phone.TapLine("button: Start");
                 phone.WaitScreen("TrainingPage");
-                Tap(phone, "button: Start");
+                phone.TapLine("button: Start");
                 phone.WaitFor("[speech] Activity resumed");
-                Wait(phone, 6);
+                phone.Wait(6);
                 // the clock goes on from the 14 s already run
                 Shows(phone.Screen, @"\d+\. label: 0:00:(19|2\d)\n\d+\. label: Duration");
-                Finish(phone);
+                phone.Finish();
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training run = db.Table<Training>().Single();
                     Assert.Equal(left.Id, run.Id);
@@ -439,23 +345,17 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-25s.txt"))
             {
-                int bob = SeedUser(server, "bob@example.com", "bob");
-                SeedRun(server, bob, "bob-90s.txt", DateTime.Now.AddHours(-3));
-                StartFromHub(phone, 2, opponent: "bob");
-                Tap(phone, "label: bob");
-                Tap(phone, "button: Start");
-                phone.WaitScreen("TrainingPage");
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 3);
-                Tap(phone, "button: Pause");
-                phone.WaitScreen("alert");
-                phone.Do("tap 2");
+                SeedBob(server, "bob-90s.txt");
+                RaceBob(phone);
+                phone.StartRun();
+                phone.Wait(3);
+                phone.TapLine("button: Pause");
+                phone.Answer(2);
                 phone.WaitFor("[speech] Activity resumed");
-                Wait(phone, 22);
-                Finish(phone);
+                phone.Wait(22);
+                phone.Finish();
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training race = db.Table<Training>().Single(t => t.ChallengerWith == 1);
                     Assert.True(race.Completed);
@@ -474,20 +374,15 @@ namespace Challenger.Tests
             using (var phone = AtHub(server, "run-stop-go.txt"))
             {
                 // no auto pause in the first 5 s (default 30)
-                Tap(phone, "image: menuIcon.png");
-                phone.WaitScreen("SettingsPage");
-                TypeUnder(phone, "label: No auto pause in the first (seconds)", "5");
-                Tap(phone, "button: Done");
-                phone.WaitScreen("ActivitySelection");
-                StartFromHub(phone, 0);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
+                phone.ChangeSettings(("No auto pause in the first (seconds)", "5"));
+                phone.StartFromHub(0);
+                phone.StartRun();
                 phone.WaitFor(30, "[speech] Activity paused", "button: Finish");
                 phone.WaitFor(20, "[speech] Activity resumed", "button: Pause");
-                Wait(phone, 6);
-                Finish(phone);
+                phone.Wait(6);
+                phone.Finish();
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training run = db.Table<Training>().Single();
                     List<TrainingPoint> points = db.Table<TrainingPoint>().ToList();
@@ -505,41 +400,35 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-25s.txt"))
             {
-                int bob = SeedUser(server, "bob@example.com", "bob");
-                SeedRun(server, bob, "bob-40s.txt", DateTime.Now.AddHours(-3));
-                StartFromHub(phone, 2, opponent: "bob");
-                Tap(phone, "label: bob");
-                Tap(phone, "button: Start");
-                phone.WaitScreen("TrainingPage");
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 1);
-                Tap(phone, "image: icon4.png");
+                SeedBob(server, "bob-40s.txt");
+                RaceBob(phone);
+                phone.StartRun();
+                phone.Wait(1);
+                phone.TapLine("image: icon4.png");
                 string bars = phone.WaitScreen("TrainingBarPage");
                 Assert.Contains("label: 0.11 Km", bars);
                 Assert.Contains("label: bob / ", bars);
                 Assert.Contains("image: iconPause.png", bars);
 
-                Tap(phone, "button: Pause");
+                phone.TapLine("button: Pause");
                 phone.WaitFor("[speech] Activity paused");
-                Wait(phone, 1);
-                Tap(phone, "image: icon1.png");
+                phone.Wait(1);
+                phone.TapLine("image: icon1.png");
                 phone.WaitFor("[speech] Activity resumed");
-                Wait(phone, 2);
+                phone.Wait(2);
                 Assert.DoesNotContain("--- alert", phone.Output.Substring(phone.Output.LastIndexOf("Activity resumed", StringComparison.Ordinal)));
                 Assert.Contains("button: Pause", phone.Screen);
 
-                Tap(phone, "image: iconPause.png");
-                Assert.Contains("Activity paused. Complete it or resume?", phone.WaitScreen("alert"));
-                phone.Do("tap 2");
+                phone.TapLine("image: iconPause.png");
+                Assert.Contains("Activity paused. Complete it or resume?", phone.Answer(2));
                 phone.WaitFor("[speech] Activity resumed");
-                Wait(phone, 1);
-                Tap(phone, "image: icon3.png");
+                phone.Wait(1);
+                phone.TapLine("image: icon3.png");
                 phone.WaitScreen("TrainingPage");
-                Wait(phone, 2);
-                Finish(phone);
+                phone.Wait(2);
+                phone.Finish();
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training race = db.Table<Training>().Single(t => t.ChallengerWith == 1);
                     Assert.True(race.Completed);
@@ -554,78 +443,15 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-fast-24s.txt"))
             {
-                Tap(phone, "image: menuIcon.png");
-                phone.WaitScreen("SettingsPage");
-                TypeUnder(phone, "label: Voice help every (km) (Running)", "0.02");
-                Tap(phone, "button: Done");
-                phone.WaitScreen("ActivitySelection");
-                StartFromHub(phone, 0);
-                Tap(phone, "button: Start");
+                phone.ChangeSettings(("Voice help every (km) (Running)", "0.02"));
+                phone.StartFromHub(0);
+                phone.TapLine("button: Start");
                 phone.WaitFor(20, "[speech] You have covered 0", " Km.\n[speech] Average pace ");
-                Tap(phone, "image: iconMute.png");
+                phone.TapLine("image: iconMute.png");
                 string muted = phone.WaitScreen("TrainingPage");
                 Assert.Contains("image: iconMuteOff.png", muted);
-                Wait(phone, 12);
+                phone.Wait(12);
                 Assert.DoesNotContain("[speech]", phone.Output.Substring(phone.Output.IndexOf("iconMuteOff.png", StringComparison.Ordinal)));
-            }
-        }
-
-        // A ride shown on the map page (BikePage's map icon) speaks by the biking voice keys and keeps its sensors'
-        // readings in the first point it saves there.
-        [Fact]
-        public void J25_ARideOnTheMapPageSpeaksByTheBikeKeysAndSavesItsSensorReadings()
-        {
-            using (var server = new Server())
-            {
-                SeedUser(server, "ann@example.com", "ann");
-                using (var phone = new Phone(serviceUrl: server.Url, environment: new Dictionary<string, string>
-                {
-                    ["CHG_GPS_TRACK"] = Paths.Data("bike-track.txt"),
-                    ["CHG_BLE_SENSORS"] = Paths.Data("bike-sensors.txt")
-                }))
-                {
-                    phone.WaitScreen("StartPage");
-                    phone.Tap("Skip video");
-                    phone.WaitScreen("LoginPage");
-                    phone.Type("E-Mail", "ann@example.com");
-                    phone.Type("Password", "secret1");
-                    Tap(phone, "button: Log in");
-                    phone.WaitScreen("ActivitySelection");
-                    Wait(phone, 4);
-                    while (phone.Screen.StartsWith("--- popup"))
-                    {
-                        phone.Do("back");
-                        Wait(phone, 1);
-                    }
-                    // running voice off, biking every 0.1 km
-                    Tap(phone, "image: menuIcon.png");
-                    phone.WaitScreen("SettingsPage");
-                    TypeUnder(phone, "label: Voice help every (km) (Running)", "0");
-                    TypeUnder(phone, "label: Voice help every (km) (Biking)", "0.1");
-                    Tap(phone, "button: Done");
-                    phone.WaitScreen("ActivitySelection");
-                    phone.Pick("[0 Running | 1 Biking]", 1);
-                    Wait(phone, 0);
-                    Tap(phone, "button: Start");
-                    phone.WaitFor("label: Check complete");
-                    Wait(phone, 0);
-                    Tap(phone, "button: Next");
-                    phone.WaitScreen("BikePage");
-                    Tap(phone, "button: Start");
-                    phone.WaitFor("[speech] Activity started");
-                    Wait(phone, 2);
-                    Tap(phone, "image: icon3.png");
-                    phone.WaitScreen("TrainingPage");
-                    phone.WaitFor(25, "[speech] You have covered 0.2 Km.");
-
-                    using (var db = Database(phone))
-                    {
-                        List<TrainingPoint> points = db.Table<TrainingPoint>().OrderBy(p => p.Id).ToList();
-                        Assert.True(points.Count >= 4);
-                        Assert.All(points, p => Assert.InRange(p.Cadence, 0, 130));
-                        Assert.All(points.Skip(1), p => Assert.True(p.HeartRate > 0));
-                    }
-                }
             }
         }
 
@@ -635,8 +461,8 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-25s.txt"))
             {
-                StartFromHub(phone, 0);
-                Tap(phone, "image: iconMusic.png");
+                phone.StartFromHub(0);
+                phone.TapLine("image: iconMusic.png");
                 phone.WaitFor("[activity] android.intent.action.MAIN com.google.android.music");
             }
         }
@@ -647,16 +473,14 @@ namespace Challenger.Tests
             using (var server = new Server())
             using (var phone = AtHub(server, "run-25s.txt"))
             {
-                StartFromHub(phone, 0);
-                Tap(phone, "button: Start");
-                phone.WaitFor("[speech] Activity started");
-                Wait(phone, 8);
-                Tap(phone, "image: menuIcon.png");
-                Assert.Contains("Leave this activity?", phone.WaitScreen("alert"));
-                phone.Do("tap 1");
+                phone.StartFromHub(0);
+                phone.StartRun();
+                phone.Wait(8);
+                phone.TapLine("image: menuIcon.png");
+                Assert.Contains("Leave this activity?", phone.Answer());
                 phone.WaitScreen("ActivitySelection");
 
-                using (var db = Database(phone))
+                using (var db = phone.Database())
                 {
                     Training run = db.Table<Training>().Single();
                     Assert.False(run.Completed);

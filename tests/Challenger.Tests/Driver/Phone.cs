@@ -8,7 +8,7 @@ namespace Challenger.Tests.Driver
 {
     // The app started as the README says (the launcher with HOME as its personal folder), driven through the text
     // screen: items are found by the text they show.
-    class Phone : IDisposable
+    partial class Phone : IDisposable
     {
         public readonly string Home;
         readonly Program _program;
@@ -72,11 +72,61 @@ namespace Challenger.Tests.Driver
             _program.Send(command);
         }
 
+        // The number of the item whose whole line is the text ("button: Log in", not "button: Log in with Facebook").
+        public int Number(string line)
+        {
+            var match = Regex.Match(Screen, @"^(\d+)\. " + Regex.Escape(line) + "$", RegexOptions.Multiline);
+            Assert.True(match.Success, "no [" + line + "] on\n" + Screen);
+            return int.Parse(match.Groups[1].Value);
+        }
+
+        // The entry, picker or switch printed right below a label.
+        public int Below(string label) => Number("label: " + label) + 1;
+
+        static int _Waits;
+
+        // Lets the app run. Each change reprints the screen before the next command runs, so the echo of a short
+        // wait of its own (a number no other wait has) marks everything printed before it as whole.
+        public void Wait(int seconds)
+        {
+            string mark = "wait 0.000" + (++_Waits).ToString("D6");
+            if (seconds > 0)
+            {
+                Do("wait " + seconds);
+            }
+            Do(mark);
+            WaitFor(seconds + 20, "> " + mark);
+        }
+
         public void Tap(string text) => Do("tap " + Item(text));
 
-        public void Type(string text, string value) => Do("type " + Item(text) + " " + value);
+        public void TapLine(string line) => Do("tap " + Number(line));
 
-        public void Pick(string text, int index) => Do("pick " + Item(text) + " " + index);
+        // Type and pick return once the screen they change is printed again.
+        void Change(string verb, int item, object value)
+        {
+            Do(verb + " " + item + " " + value);
+            Wait(0);
+        }
+
+        public void Type(string text, string value) => Change("type", Item(text), value);
+
+        public void Pick(string text, int index) => Change("pick", Item(text), index);
+
+        public void TypeBelow(string label, string value) => Change("type", Below(label), value);
+
+        public void PickBelow(string label, int index) => Change("pick", Below(label), index);
+
+        // Waits for an alert, answers it with the button and returns the alert.
+        public string Answer(int button = 1)
+        {
+            string alert = WaitScreen("alert");
+            Do("tap " + button);
+            return alert;
+        }
+
+        // The app's SQLite file.
+        public SQLite.SQLiteConnection Database() => new SQLite.SQLiteConnection(System.IO.Path.Combine(Home, "Challenger.db3"));
 
         public void Quit()
         {

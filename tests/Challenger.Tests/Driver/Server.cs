@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using Challenger.Droid.BridgeClass;
 using Challenger.Droid.ChgService;
 
 namespace Challenger.Tests.Driver
@@ -30,6 +31,30 @@ namespace Challenger.Tests.Driver
         public string WaitFor(params string[] texts) => _program.WaitFor(texts);
 
         public ChgService Proxy() => new ChgService { Url = Url };
+
+        // The password hash the app sends.
+        public static string Hash(string password) => new Security().MD5Hash(password);
+
+        // A user stored as the app registers one, with the password "secret1" (a social one has none); returns its id.
+        public int Seed(string email, string nickname, string activity = "Race", string info = "A friend", int completedTrainings = 0, string token = null, bool social = false)
+        {
+            return Proxy().SaveUser(new UserInfo
+            {
+                Email = email,
+                Nickname = nickname,
+                FirstName = char.ToUpper(nickname[0]) + nickname.Substring(1),
+                LastName = "Rossi",
+                Password = social ? "" : Hash("secret1"),
+                License = "Trial",
+                Gender = "Female",
+                DateOfBirth = "04-20-1985",
+                Activity = activity,
+                Info = info,
+                Weight = 60,
+                CompletedTrainings = completedTrainings,
+                Token = token
+            }, "Android");
+        }
 
         public void Dispose()
         {
