@@ -105,6 +105,7 @@ namespace Challenger.Tests
                     Assert.Contains("label: Activity type: Challenge a real user", report);
                     Assert.Contains("label: B / RITA (5/4/2025)", report);
                     server.WaitFor("[push] to rita-phone: anna beat your training of 04/05/2025 09:00");
+                    phone.Wait(0);
                     phone.TapLine("button: Save");
                     phone.WaitScreen("ActivitySelection");
                     server.WaitFor("[training] stored run 2 of anna", "challenging run 1");

@@ -447,6 +447,7 @@ namespace Challenger.Tests
                 phone.StartFromHub(0);
                 phone.TapLine("button: Start");
                 phone.WaitFor(20, "[speech] You have covered 0", " Km.\n[speech] Average pace ");
+                phone.Wait(0);
                 phone.TapLine("image: iconMute.png");
                 string muted = phone.WaitScreen("TrainingPage");
                 Assert.Contains("image: iconMuteOff.png", muted);
