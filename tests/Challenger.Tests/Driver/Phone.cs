@@ -52,7 +52,7 @@ namespace Challenger.Tests.Driver
         }
 
         // The number of the first item on the screen whose line holds the text.
-        public int Item(string text)
+        public int Item(string text, bool settled = false)
         {
             string screen = Screen;
             foreach (string line in screen.Split('\n'))
@@ -62,6 +62,11 @@ namespace Challenger.Tests.Driver
                 {
                     return int.Parse(match.Groups[1].Value);
                 }
+            }
+            if (!settled)
+            {
+                Wait(0);
+                return Item(text, true);
             }
             throw new Xunit.Sdk.XunitException("no item [" + text + "] on the screen:\n" + screen + "\n\nwhole output:\n" + _program.Output);
         }
@@ -73,9 +78,15 @@ namespace Challenger.Tests.Driver
         }
 
         // The number of the item whose whole line is the text ("button: Log in", not "button: Log in with Facebook").
-        public int Number(string line)
+        // A screen not yet printed whole is read again once it is.
+        public int Number(string line, bool settled = false)
         {
             var match = Regex.Match(Screen, @"^(\d+)\. " + Regex.Escape(line) + "$", RegexOptions.Multiline);
+            if (!match.Success && !settled)
+            {
+                Wait(0);
+                return Number(line, true);
+            }
             Assert.True(match.Success, "no [" + line + "] on\n" + Screen);
             return int.Parse(match.Groups[1].Value);
         }
