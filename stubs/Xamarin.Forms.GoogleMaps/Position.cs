@@ -23,8 +23,6 @@ namespace Xamarin.Forms.GoogleMaps
 
         public double Meters { get; }
 
-        public double Kilometers => Meters / 1000;
-
         public static Distance FromMeters(double meters)
         {
             return new Distance(meters);

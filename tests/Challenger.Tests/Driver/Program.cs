@@ -52,12 +52,6 @@ namespace Challenger.Tests.Driver
             get { lock (_output) { return _output.ToString(); } }
         }
 
-        // Output printed since the last mark.
-        public string Recent
-        {
-            get { lock (_output) { return _output.ToString(_mark, _output.Length - _mark); } }
-        }
-
         public void Mark()
         {
             lock (_output) { _mark = _output.Length; }
