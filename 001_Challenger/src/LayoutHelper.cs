@@ -2837,7 +2837,14 @@ namespace Challenger
                 {
                     chgTr = DatabaseHelper.GetTrainingByServerId(myTr.ChallengerWith);
                 }
-                string myPace = GetReportAvgPace(trainingId, myTr.MyDistance, myTr.Duration);
+                double myDist = myTr.MyDistance;
+                double oppoDist = myTr.OppoDistance;
+                if (um == "Mi")
+                {
+                    myDist *= 0.621371;
+                    oppoDist *= 0.621371;
+                }
+                string myPace = GetReportAvgPace(trainingId, myDist, myTr.Duration);
 
                 string mySpeed = TrainingHelper.GetAvgSpeed(trainingId, myTr.MyDistance);
                 if (um == "Mi" && !string.IsNullOrEmpty(mySpeed))
@@ -2850,7 +2857,7 @@ namespace Challenger
                 {
                     // The opponent's pace and speed use the distance the opponent reached during
                     // this same session (OppoDistance) over the user's duration.
-                    chgPace = GetReportAvgPace(chgTr.Id, myTr.OppoDistance, myTr.Duration);
+                    chgPace = GetReportAvgPace(chgTr.Id, oppoDist, myTr.Duration);
                     chgSpeed = TrainingHelper.GetAvgSpeed(chgTr.Id, myTr.OppoDistance);
                     if (um == "Mi" && !string.IsNullOrEmpty(chgSpeed))
                     {
@@ -2938,7 +2945,7 @@ namespace Challenger
                     double chgAltF = System.Math.Round(TrainingHelper.GetLastAltitude(chgPoints, myTr.OppoDistance), 0);
                     double chgAltTot = chgAltF - chgAltB;
                     grid.Children.Add(CreateLabel(header2, width, col), 2, 0);
-                    grid.Children.Add(CreateLabel($"{System.Math.Round(myTr.OppoDistance, 2)}", width, Color.White), 2, 1);
+                    grid.Children.Add(CreateLabel($"{System.Math.Round(oppoDist, 2)}", width, Color.White), 2, 1);
                     grid.Children.Add(CreateLabel($"{GetFormattedDuration(myTr.Duration.ToString())}", width, Color.White), 2, 2);
                     grid.Children.Add(CreateLabel(chgPace, width, Color.White), 2, 3);
                     grid.Children.Add(CreateLabel(chgSpeed, width, Color.White), 2, 4);
@@ -2956,7 +2963,7 @@ namespace Challenger
                 double altF = System.Math.Round(TrainingHelper.GetLastAltitude(myPoints, myTr.MyDistance), 0);
                 double altTot = altF - altB;
 
-                grid.Children.Add(CreateLabel($"{System.Math.Round(myTr.MyDistance, 2)}", width, Color.White), 1, 1);
+                grid.Children.Add(CreateLabel($"{System.Math.Round(myDist, 2)}", width, Color.White), 1, 1);
                 grid.Children.Add(CreateLabel($"{GetFormattedDuration(myTr.Duration.ToString())}", width, Color.White), 1, 2);
                 grid.Children.Add(CreateLabel(myPace, width, Color.White), 1, 3);
                 grid.Children.Add(CreateLabel(mySpeed, width, Color.White), 1, 4);

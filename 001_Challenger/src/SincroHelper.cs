@@ -96,10 +96,12 @@ namespace Challenger
 
                 //upload purchases
                 UploadPurchases(ref dlg);
+                uploadCompletedTrainingsCounter();
 
                 //upload trainings
                 UploadAllTrainingsInfo(ref dlg);
                 UploadTrainingStats(ref dlg);
+                UploadLoginLog(ref dlg);
 
                 if (dlg != null)
                 {

@@ -891,8 +891,7 @@ namespace Challenger
 
             updateDuration();
 
-            // Each second below 1 unit per hour counts as one idle second for auto-pause. A fix
-            // resets the count in the position handler.
+            // Each second below 1 unit per hour counts as one idle second for auto-pause.
             if (_CurrentSpeedA < 1)
             {
                 _IdlePosition++;
@@ -983,7 +982,6 @@ namespace Challenger
 
                 }
 
-                _IdlePosition = 0;
                 var myPosition = new Xamarin.Forms.GoogleMaps.Position(e.Position.Latitude, e.Position.Longitude);
 
                 // Truncated to whole seconds, like lastSaved below, so that the difference is a

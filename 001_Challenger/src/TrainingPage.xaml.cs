@@ -1894,14 +1894,16 @@ namespace Challenger
                         string um = AppResources.Km;
                         string pum = AppResources.PerKm;
                         string km3 = AppResources.VocaleHelpMessageAlone3;
+                        double umDistance = distance;
                         if (_UM == "Mi")
                         {
                             um = AppResources.Miles;
                             pum = AppResources.PerMile;
                             km3 = AppResources.VocaleHelpMessageAlone3MI;
+                            umDistance = distance * 0.621371;
                         }
                         text = $"{AppResources.VocaleHelpMessageAlone1}";
-                        text = $"{text} {Math.Round(distance, 1).ToString()} {um}.";
+                        text = $"{text} {Math.Round(umDistance, 1).ToString()} {um}.";
 
                         if (_TrainingType == "Biking")
                         {
@@ -2029,14 +2031,16 @@ namespace Challenger
                         string um = AppResources.Km;
                         string pum = AppResources.PerKm;
                         string km3 = AppResources.VocaleHelpMessageAlone3;
+                        double umDistance = distance;
                         if (_UM == "Mi")
                         {
                             um = AppResources.Miles;
                             pum = AppResources.PerMile;
                             km3 = AppResources.VocaleHelpMessageAlone3MI;
+                            umDistance = distance * 0.621371;
                         }
                         text = $"{AppResources.VocaleHelpMessageAlone1}";
-                        text = $"{text} {Math.Round(distance, 1).ToString()} {um}.";
+                        text = $"{text} {Math.Round(umDistance, 1).ToString()} {um}.";
 
                         if (_TrainingType == "Biking")
                         {

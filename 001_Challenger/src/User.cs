@@ -39,16 +39,8 @@ namespace Challenger
                     // The first two parts are swapped before parsing, so "25/12/1990" is tried as
                     // "12/25/1990"; how that parses depends on the current culture.
                     if (DateTime.TryParse($"{parts[1]}/{parts[0]}/{parts[2]}", out dob)) {
-                        // A parsed year of 1948 is moved forward one year, so 1948-03-10 becomes
-                        // 1949-03-10; the same rule is applied in the fallback branch.
-                        if (dob.Year == 1948) {
-                            dob = dob.AddYears(1);
-                        }
                         DateOfBirth = dob;
                     } else if (DateTime.TryParse(ui.DateOfBirth, out dob)) {
-                        if (dob.Year == 1948) {
-                            dob = dob.AddYears(1);
-                        }
                         DateOfBirth = dob;
                     }
                 }

@@ -75,7 +75,7 @@ namespace Challenger.Tests
                     phone.Tap("Next");
                     phone.WaitScreen("OptionalFieldsPage");
                     phone.Pick("Male | 1 Female", 1);
-                    phone.Do("date " + phone.Item("date:") + " 1990-03-05");
+                    phone.Do("date " + phone.Item("date:") + " 1948-03-05");
                     phone.Wait(0);
                     phone.TypeBelow("Weight in kg (optional)", "61.5");
                     phone.TypeBelow("Bike weight in kg (optional)", "7.2");
@@ -85,7 +85,7 @@ namespace Challenger.Tests
 
                     server.WaitFor("[user] stored anna.bianchi@example.com (anna)");
                     var stored = server.Proxy().LoginForMobile("anna.bianchi@example.com", Server.Hash("pw12345"), false);
-                    Assert.Equal("05/03/1990", stored.DateOfBirth);
+                    Assert.Equal("05/03/1948", stored.DateOfBirth);
                     Assert.Equal("Female", stored.Gender);
                     Assert.Equal(61.5, stored.Weight);
                 }

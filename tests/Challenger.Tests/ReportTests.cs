@@ -121,11 +121,15 @@ namespace Challenger.Tests
                 server.Seed("nina@example.org", "nina");
                 using (var phone = Phone.AtHub(server, "nina@example.org", "run-report.txt"))
                 {
+                    phone.ChangeSettings(("Unit of measure", "1"));
                     RunAlone(phone, 10);
                     string shared = NextAndSave(phone);
-                    Assert.Matches(@"\[clipboard\] Nina Rossi ran 0\.0\dKm in 0m", shared);
-                    Assert.Matches(@"\[activity\] android.intent.action.SEND Nina Rossi ran 0\.0\dKm in 0m\n Pace \d\d:\d\d min/Km Avg power \d+w", shared.Replace("\r", ""));
-                    server.WaitFor("[training] stored run 1 of nina", "shared True");
+                    string miles = Regex.Match(shared, @"\[clipboard\] Nina Rossi ran (0\.0\d)Mi in 0m").Groups[1].Value;
+                    Assert.Matches(@"\[activity\] android.intent.action.SEND Nina Rossi ran 0\.0\dMi in 0m\n Pace \d\d:\d\d min/Mi Avg power \d+w", shared.Replace("\r", ""));
+                    // the report's summary gives the same miles
+                    Assert.Matches(@"label: Avg power \(W\)\n\d+\. label: " + Regex.Escape(miles) + "\n", phone.Output.Replace("\r", ""));
+                    // the sync sends the training and the count of completed ones
+                    server.WaitFor("[training] stored run 1 of nina", "shared True", "[user] nina@example.org has completed 1 trainings");
                     // sent with its stat: nothing is left for the next visit of the hub
                     phone.Wait(2);
                     using (var db = phone.Database())

@@ -52,6 +52,7 @@ namespace Challenger.Tests
 
                 phone.WaitScreen("popup LoaderPopupPage");
                 var stored = Regex.Match(server.WaitFor("[user] stored dora@example.org (dora) as Oid"), @"as Oid (\d+)");
+                server.WaitFor("[logs] stored 1 login log(s) of dora@example.org");
                 phone.Wait(4);
                 Assert.StartsWith("--- ActivitySelection", phone.Screen);
                 using (var db = phone.Database())

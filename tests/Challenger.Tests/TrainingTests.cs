@@ -13,7 +13,8 @@ namespace Challenger.Tests
     // Running from the hub (J9): a free run (J16), offline (J17), racing the latest offline run (J18), racing a past run
     // found on the server (J19), resuming (J21), the map screen (J22), the bars (J24), voice (J25), music (J26) and
     // leaving a run (J27). The phone runs the tracks in Data/: run-25s (12 km/h), run-fast-24s (18 km/h), run-stop-go
-    // (12 km/h with a 10 s stop); bob-40s and bob-90s (10 km/h) are the runs another user uploaded.
+    // (12 km/h with a 10 s stop), run-stop-run (12 km/h, a 12 s stop after 40 s), run-long (500 m a second); bob-40s
+    // and bob-90s (10 km/h) are the runs another user uploaded.
     public class TrainingTests
     {
         // A run stored on the server as its owner's app uploads it after a sync: a point every 5 s of the track, each
@@ -398,7 +399,7 @@ namespace Challenger.Tests
         public void J24_TheBarsPageShowsTheRaceAndItsStartIconStartsWithoutAskingToPause()
         {
             using (var server = new Server())
-            using (var phone = AtHub(server, "run-25s.txt"))
+            using (var phone = AtHub(server, "run-stop-run.txt"))
             {
                 SeedBob(server, "bob-40s.txt");
                 RaceBob(phone);
@@ -422,6 +423,9 @@ namespace Challenger.Tests
                 phone.TapLine("image: iconPause.png");
                 Assert.Contains("Activity paused. Complete it or resume?", phone.Answer(2));
                 phone.WaitFor("[speech] Activity resumed");
+                // standing still after 40 s pauses the race here too, and running on resumes it
+                phone.WaitFor(50, "[speech] Activity paused");
+                phone.WaitFor(20, "[speech] Activity resumed", "button: Pause");
                 phone.Wait(1);
                 phone.TapLine("image: icon3.png");
                 phone.WaitScreen("TrainingPage");
@@ -441,12 +445,13 @@ namespace Challenger.Tests
         public void J25_TheVoiceTellsEachStepOfDistanceUntilMuted()
         {
             using (var server = new Server())
-            using (var phone = AtHub(server, "run-fast-24s.txt"))
+            using (var phone = AtHub(server, "run-long.txt"))
             {
-                phone.ChangeSettings(("Voice help every (km) (Running)", "0.02"));
+                // in miles: every 0.5 km (the default), the distance in miles
+                phone.ChangeSettings(("Unit of measure", "1"));
                 phone.StartFromHub(0);
                 phone.TapLine("button: Start");
-                phone.WaitFor(20, "[speech] You have covered 0", " Km.\n[speech] Average pace ");
+                phone.WaitFor(20, "[speech] You have covered 0.3 Miles.\n[speech] Average pace ");
                 phone.Wait(0);
                 phone.TapLine("image: iconMute.png");
                 string muted = phone.WaitScreen("TrainingPage");

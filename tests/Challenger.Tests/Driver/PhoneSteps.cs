@@ -65,14 +65,16 @@ namespace Challenger.Tests.Driver
             return phone;
         }
 
-        // From the hub: types each value into the entry below its label on the settings page, then Done.
+        // From the hub: types each value into the entry below its label on the settings page (or picks that index
+        // of the picker there), then Done.
         public void ChangeSettings(params (string Label, string Value)[] fields)
         {
             TapLine("image: menuIcon.png");
             WaitScreen("SettingsPage");
             foreach (var field in fields)
             {
-                TypeBelow(field.Label, field.Value);
+                string verb = Regex.IsMatch(Screen, "^" + Below(field.Label) + @"\. picker:", RegexOptions.Multiline) ? "pick" : "type";
+                Change(verb, Below(field.Label), field.Value);
             }
             TapLine("button: Done");
             WaitScreen("ActivitySelection");
