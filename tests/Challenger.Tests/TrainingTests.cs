@@ -425,6 +425,7 @@ namespace Challenger.Tests
                 phone.WaitFor("[speech] Activity resumed");
                 // standing still after 40 s pauses the race here too, and running on resumes it
                 phone.WaitFor(50, "[speech] Activity paused");
+                phone.Wait(0);
                 phone.WaitFor(20, "[speech] Activity resumed", "button: Pause");
                 phone.Wait(1);
                 phone.TapLine("image: icon3.png");

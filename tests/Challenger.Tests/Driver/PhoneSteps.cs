@@ -73,8 +73,8 @@ namespace Challenger.Tests.Driver
             WaitScreen("SettingsPage");
             foreach (var field in fields)
             {
-                string verb = Regex.IsMatch(Screen, "^" + Below(field.Label) + @"\. picker:", RegexOptions.Multiline) ? "pick" : "type";
-                Change(verb, Below(field.Label), field.Value);
+                int item = Below(field.Label);
+                Change(Screen.Contains("\n" + item + ". picker:") ? "pick" : "type", item, field.Value);
             }
             TapLine("button: Done");
             WaitScreen("ActivitySelection");
