@@ -420,11 +420,13 @@ namespace Challenger
 			// being built or added.
 			if (!FillingRows)
 			{
+				FillingRows = true;
+				int rowStartIndex = _Grid.RowDefinitions.Count;
 				Task.Run(() =>
 				{
 					// The next batch starts at the current RowDefinitions count, so rows already
 					// shown are not requested again. Each scroll event asks for 5 more rows.
-					fillReportRows(_MyTr, _ChgTr, _Grid.RowDefinitions.Count, 5);
+					fillReportRows(_MyTr, _ChgTr, rowStartIndex, 5);
 				});
 			}
 		}
@@ -550,6 +552,9 @@ namespace Challenger
 		{
 			base.OnSizeAllocated(width, height);
 
+			// With no local training the constructor returns before _SL is set.
+			if (_SL == null)
+				return;
 
 
 			// Index of the summary grid in _SL. Children are the header spacer box, the header,

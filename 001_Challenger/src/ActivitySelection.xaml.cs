@@ -207,6 +207,7 @@ namespace Challenger
 					BackgroundColor = Color.FromRgb(255, 0, 1)
 				};
 				_LastTrainingButton.Clicked += StartLastTraining_Clicked;
+				_SL.Children.Add(_LastTrainingButton);
 
 				lastLine = new BoxView { HorizontalOptions=LayoutOptions.FillAndExpand, BackgroundColor = Color.Black, Color = Color.Black, HeightRequest=10 };
 				_SL.Children.Add(lastLine);
@@ -266,7 +267,7 @@ namespace Challenger
 				};
 
 				this.BackgroundColor = Color.Black;
-				this.Content = _SL;
+				this.Content = scroll;
 
 				_OpponentPicker.IsVisible = false;
 				_Distance.IsVisible = false;
@@ -276,6 +277,7 @@ namespace Challenger
 				_lblDuration.IsVisible = false;
 				_Pace.IsVisible = false;
 				_Duration.IsVisible = false;
+				_LastTrainingButton.IsVisible = false;
 				_StartActivityButton.Text = AppResources.StartActivityLabel;
 
                 // The one-millisecond timer defers the sync check until after the constructor
@@ -393,9 +395,9 @@ namespace Challenger
 
 			if (_ShowNYCMarathonBanner && !DatabaseHelper.ItemIsPurchased(_NYCMarathonPurchaseID))
 			{
-				// The ad is shown only when the user's activity is not "Bike". A null or empty
-				// Activity counts as not biking.
-				if (String.IsNullOrEmpty(_CUser.Activity) || _CUser.Activity != "Bike")
+				// The ad is shown only when the user's activity is not "Bike". A missing user or a
+				// null or empty Activity counts as not biking.
+				if (_CUser == null || String.IsNullOrEmpty(_CUser.Activity) || _CUser.Activity != "Bike")
 				{
 					LayoutHelper.ShowAdsPopupAsync(_ShowNYCMarathonBanner,_CUser, _NYCMarathonPurchaseID, false);
 					// The handler is attached as a static event, and AdsPopupFinished detaches it

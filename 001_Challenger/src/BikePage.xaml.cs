@@ -288,8 +288,11 @@ namespace Challenger
                 // A failed download returns to the previous page before any training is created.
                 if (!RetVal)
                 {
-                    DisplayAlert("Error", AppResources.ErrorDownloadingTraining, "OK");
-                    Navigation.PopAsync(true);
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await DisplayAlert("Error", AppResources.ErrorDownloadingTraining, "OK");
+                        await Navigation.PopAsync(true);
+                    });
                     return;
                 }
 
@@ -303,8 +306,11 @@ namespace Challenger
                     long myTrainingId = DatabaseHelper.CreateMyTraining(_Temp, _Wind, _Humidity, _SelectedRunId, trainingType, _Distance, _TrainingRun, workOffline);
                     if (myTrainingId == 0)
                     {
-                        DisplayAlert("Error", AppResources.ErrorCreationTraining, "OK");
-                        Navigation.PopAsync(true);
+                        Device.BeginInvokeOnMainThread(async () =>
+                        {
+                            await DisplayAlert("Error", AppResources.ErrorCreationTraining, "OK");
+                            await Navigation.PopAsync(true);
+                        });
                         return;
                     }
                     _MyTrainingId = myTrainingId;
@@ -321,11 +327,11 @@ namespace Challenger
                         if (_VocalHelpKmCounter <= 0 && _VocalHelpMinutesCounter == 0)
                         {
                             _VocalHelpKmCounter = float.Parse(Convert.ToInt32(t.LastDistance).ToString());
-                            _VocalHelpMinutesCounter = t.Duration;
+                            _VocalHelpMinutesCounter = t.Duration / 60;
                         }
+                        _TrainingPointShowingIndex = t.LastTrainingPointShowingIndex;
                     }
 
-                    _TrainingPointShowingIndex = t.LastTrainingPointShowingIndex;
                     SavedPoints = DatabaseHelper.GetPointsForTraining(_MyTrainingId);
                     if (_TrainingRun == null)
                     {
@@ -1838,6 +1844,11 @@ namespace Challenger
             {
                 stopRec();
             }
+            else if (_TrainingAutoStopped)
+            {
+                // An auto-stop left the position handler attached; the page is left, so it goes.
+                _Locator.PositionChanged -= Locator_PositionChanged;
+            }
             IamOUT = true;
             _TrainingIsStarted = false;
             ((IDisposable)CrossTextToSpeech.Current).Dispose();
@@ -2143,11 +2154,11 @@ namespace Challenger
             turnOffCadence();
             if (SavedPoints != null && SavedPoints.Count > 0)
             {
-                // Cadence is taken as the rotation delta since the last saved point, over 5
-                // seconds, scaled to a minute. This matches the rule that points are saved only
-                // after more than 4 seconds. For example, 510 now and 500 at the last point gives
-                // 10 / 5 * 60 = 120 RPM.
-                currentRPM = ((realCadence - SavedPoints[SavedPoints.Count - 1].RealCadence) / 5) * 60;
+                // Cadence is the one SavePoint stored with the last saved point: the rotation delta
+                // from the point before, over 5 seconds, scaled to a minute. This matches the rule
+                // that points are saved only after more than 4 seconds. For example, 510 at the
+                // last point and 500 at the one before gives 10 / 5 * 60 = 120 RPM.
+                currentRPM = SavedPoints[SavedPoints.Count - 1].Cadence;
             }
             else
             {
@@ -2189,7 +2200,7 @@ namespace Challenger
             if (_BLEDevice != null && _BLEDevice.LastCadRate != null)
             {
                 // realCadence holds the raw cumulative rotation count, not a rate. It is stored
-                // with each saved point so refreshCadence can take differences.
+                // with each saved point so SavePoint can take differences.
                 realCadence = _BLEDevice.TotalRotationCounter;
 
                 int currentTotalRotations = _BLEDevice.TotalRotationCounter;
@@ -2388,12 +2399,15 @@ namespace Challenger
 
                         string km = AppResources.Km;
                         string vhm3 = AppResources.VocaleHelpMessageAlone3;
+                        double umDistance = cDistance;
                         if (_UM == "Mi")
                         {
                             km = AppResources.Miles;
                             vhm3 = AppResources.VocaleHelpMessageAlone3MI;
+                            avsp = Math.Round(_CurrentAvgSpeedA * 0.621371, 1);
+                            umDistance = cDistance * 0.621371;
                         }
-                        double dtg = Math.Round(cDistance, 1);
+                        double dtg = Math.Round(umDistance, 1);
                         if (dtg < 1)
                         {
                             dtg = Convert.ToInt32(dtg * mtr);
@@ -2524,12 +2538,15 @@ namespace Challenger
 
                         string km = AppResources.Km;
                         string vhm3 = AppResources.VocaleHelpMessageAlone3;
+                        double umDistance = cDistance;
                         if (_UM == "Mi")
                         {
                             km = AppResources.Miles;
                             vhm3 = AppResources.VocaleHelpMessageAlone3MI;
+                            avsp = Math.Round(_CurrentAvgSpeedA * 0.621371, 1);
+                            umDistance = cDistance * 0.621371;
                         }
-                        double dtg = Math.Round(cDistance, 1);
+                        double dtg = Math.Round(umDistance, 1);
                         if (dtg < 1)
                         {
                             dtg = Convert.ToInt32(dtg * mtr);

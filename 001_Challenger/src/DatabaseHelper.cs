@@ -1989,7 +1989,7 @@ namespace Challenger
                 {
                     if (training.EndOn.ToString() != "0")
                     {
-                        string[] s = training.EndOn.ToString("MM/dd/yyyy HH:mm:ss").Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] s = training.EndOn.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture).Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                         string[] dArr = s[0].Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
                         endDateStr = string.Format("{2}-{1}-{0} {3}", dArr[2], dArr[1].PadLeft(2, '0'), dArr[0].PadLeft(2, '0'), s[1]);
                     }
@@ -1997,7 +1997,7 @@ namespace Challenger
                     if (training.StartOn.ToString() == "0")
                         training.StartOn = DateTime.Now;
 
-                    string[] ss = training.StartOn.ToString("MM/dd/yyyy HH:mm:ss").Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] ss = training.StartOn.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture).Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                     string[] dArr2 = ss[0].Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
                     startDateStr = string.Format("{2}-{1}-{0} {3}", dArr2[2], dArr2[1].PadLeft(2, '0'), dArr2[0].PadLeft(2, '0'), ss[1]);
 
@@ -2062,7 +2062,7 @@ namespace Challenger
                             "AND TrainingMode = 'Offline' " +
                             "AND TrainingType = ? " +
                             "ORDER BY endOn desc";
-                        List<Training> trainings = connection.Query<Training>(query, mode);
+                        List<Training> trainings = connection.Query<Training>(query, tMode);
 
                         if (trainings != null && trainings.Count > 0)
                             return trainings[0];
@@ -2693,7 +2693,7 @@ namespace Challenger
             var connection = getDBInstance();
             try
             {
-                List<TrainingPoint> res = connection.Query<TrainingPoint>(string.Format("SELECT * FROM TrainingPoint WHERE TrainingId = {0} AND datetime(savedOn/10000000-62135596800, 'unixepoch') <= '{1}' ORDER BY Id DESC", runId, timeToSearch.ToString("yyyy-M-dd HH:mm:ss")));
+                List<TrainingPoint> res = connection.Query<TrainingPoint>(string.Format("SELECT * FROM TrainingPoint WHERE TrainingId = {0} AND datetime(savedOn/10000000-62135596800, 'unixepoch') <= ? ORDER BY Id DESC", runId), timeToSearch.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 if (res.Count > 0)
                 {
                     return res[0];
@@ -2722,7 +2722,7 @@ namespace Challenger
             var connection = getDBInstance();
             try
             {
-                List<TrainingPoint> res = connection.Query<TrainingPoint>(string.Format("SELECT * FROM TrainingPoint WHERE TrainingId = {0} AND ProgressiveDistance <= '{1}' ORDER BY Id DESC", runId, distanceToSearch));
+                List<TrainingPoint> res = connection.Query<TrainingPoint>(string.Format("SELECT * FROM TrainingPoint WHERE TrainingId = {0} AND ProgressiveDistance <= ? ORDER BY Id DESC", runId), distanceToSearch);
                 if (res.Count > 0)
                 {
                     return res[0];

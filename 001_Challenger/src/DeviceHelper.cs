@@ -37,8 +37,7 @@ namespace Challenger
 				// A false flag means music is off, so this call starts it; a true flag stops it.
 				if (!_MusicOn)
 				{
-					// The filename parameter is not used; this always plays "sample.mp3".
-					await Manager.PlayBackgroundMusic("sample.mp3");
+					await Manager.PlayBackgroundMusic(filename);
 				}
 				else
 				{
@@ -50,7 +49,7 @@ namespace Challenger
 			}
 			catch(Exception ex)
 			{
-				throw new Exception(string.Format("Error in 'DeviceHelper.PlayAudio()'_{0}", ex.Message));
+				LogHelper.WriteLog(string.Format("Error in 'DeviceHelper.PlayAudio()'_{0}", ex.Message));
 			}
 		}
 

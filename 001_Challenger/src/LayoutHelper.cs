@@ -1680,7 +1680,7 @@ namespace Challenger
                     // and the date cell is left empty.
                     if (dt.ToString().Contains("0001") == false)
                     {
-                        strDateLabel = string.Format("{0}\n{1}", dt.ToString("dd.MM.yy"), tr.TrainingDate.ToString("HH:mm"));
+                        strDateLabel = string.Format("{0}\n{1}", dt.ToString("dd.MM.yy"), dt.ToString("HH:mm"));
                     }
 
                     Color trColor = Color.White;
@@ -3206,8 +3206,8 @@ namespace Challenger
                 int row = 0;
                 int max = rowStartIndex + rowsToLoad;
 
-                double oldAltMy = 0;
-                double oldAltChg = 0;
+                double oldAltMy = double.NaN;
+                double oldAltChg = double.NaN;
                 double kmTimeTotMy = 0, kmTimeTotChg = 0;
                 double myAvgPace = 0;
                 double chgsAvgPace = 0;
@@ -3258,9 +3258,9 @@ namespace Challenger
 
                     double myAlt = System.Math.Round(TrainingHelper.GetAltitudeAtDistance(points, currDistIndex), 0);
                     double myEleDiffSlot = 0;
-                    // Altitude change is counted from the previous shown row. The first shown row,
-                    // or any row after an altitude of exactly 0, shows 0.
-                    if (oldAltMy != 0)
+                    // Altitude change is counted from the previous shown row. The first shown row
+                    // shows 0.
+                    if (!double.IsNaN(oldAltMy))
                     {
                         myEleDiffSlot = System.Math.Round(myAlt - oldAltMy, 2);
                     }
@@ -3276,7 +3276,7 @@ namespace Challenger
                     if (chgTr != null)
                     {
                         chgAlt = System.Math.Round(TrainingHelper.GetAltitudeAtDistance(chgPoints, currDistIndex), 0);
-                        if (oldAltChg != 0)
+                        if (!double.IsNaN(oldAltChg))
                         {
                             chgEleDiffSlot = System.Math.Round(chgAlt - oldAltChg, 2);
                         }

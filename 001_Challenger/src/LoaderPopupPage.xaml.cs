@@ -139,8 +139,8 @@ namespace Challenger
 
         protected override bool OnBackButtonPressed()
         {
-            // Return false if you don't want to close this popup page when its hardware back button is pressed
-            return false;
+            // Return true if you don't want to close this popup page when its hardware back button is pressed
+            return true;
         }
     }
 }

@@ -53,6 +53,7 @@ namespace Challenger
         public async Task StopListening()
         {
             await _Locator.StopListeningAsync();
+            CrossGeolocator.Current.PositionChanged -= Current_PositionChanged;
         }
 
         private void Current_PositionChanged(object sender, PositionEventArgs e)
@@ -263,9 +264,9 @@ namespace Challenger
             {
                 var googleMapUrl = "https://maps.googleapis.com/maps/api/geocode/xml?latlng={0},{1}&sensor=false&key=YOUR_GOOGLE_MAPS_API_KEY";
                 string address = string.Empty;
-                // The coordinates are formatted with the current culture, so a decimal comma would
-                // end up in the query.
-                string url = string.Format(googleMapUrl, lat, lng);
+                // The coordinates are formatted with the invariant culture, so the query always
+                // has decimal points.
+                string url = string.Format(System.Globalization.CultureInfo.InvariantCulture, googleMapUrl, lat, lng);
 
                 using (HttpClient client = new HttpClient())
                 {

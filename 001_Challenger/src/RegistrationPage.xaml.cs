@@ -41,7 +41,7 @@ namespace Challenger
             DeviceHelper.ManageOrientationForCurrentPage();
             _SocialLogin = socialLogin;
             _GUser = gUser;
-            _DateOfBirth = DateTime.Now;
+            _DateOfBirth = DateTime.MinValue;
 
             _Step = 0;
             _TotalSteps = 10;
@@ -61,7 +61,8 @@ namespace Challenger
 		#region Main
         private void Handle_Appearing(object sender, EventArgs e)
         {
-            doWizard(_Step);
+            if (_SL.Children.Count == 0)
+                doWizard(_Step);
             _SV.Content = _SL;
         }
 
@@ -149,7 +150,7 @@ namespace Challenger
 					_BtnFemale.Image = "radioUnchecked.png";
 					_Gender = "Male";
 				}
-				else
+				else if (_GUser.Gender == "female")
 				{
 					_BtnFemale.Image = "radioChecked.png";
 					_BtnMale.Image = "radioUnchecked.png";
@@ -206,7 +207,7 @@ namespace Challenger
                 registration.Info = _Info;
                 registration.Weight = _Weight;
                 registration.Gender = _Gender;
-                registration.DateOfBirth = _DateOfBirth.ToString("dd/MM/yyyy");
+                registration.DateOfBirth = _DateOfBirth.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 if (_Bike)
                     registration.Activity = "Bike";
                 if (_Race)
@@ -288,9 +289,9 @@ namespace Challenger
 					retValue = false;
 				return retValue;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				return false;
+				throw new Exception(string.Format("Error in 'checkEmail()':{0}", ex.Message));
 			}
 		}
 
@@ -307,9 +308,9 @@ namespace Challenger
 					retValue = false;
 				return retValue;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				return false;
+				throw new Exception(string.Format("Error in 'checkNick()':{0}", ex.Message));
 			}
 		}
 
@@ -323,7 +324,7 @@ namespace Challenger
 				bool retValue = true;
                 if (string.IsNullOrWhiteSpace(_FirstName) || string.IsNullOrWhiteSpace(_LastName) || string.IsNullOrWhiteSpace(_Email) ||
                     string.IsNullOrWhiteSpace(_Nickname) || string.IsNullOrEmpty(_City) ||
-                    string.IsNullOrEmpty(_Info) || _Weight <= 0 || (!_Bike && !_Race) ||
+                    string.IsNullOrEmpty(_Info) || _Weight <= 0 || (!_Bike && !_Race) || _DateOfBirth == DateTime.MinValue ||
                     ((string.IsNullOrWhiteSpace(_Password) && !_SocialLogin) || (string.IsNullOrWhiteSpace(_CPassword) && !_SocialLogin)))
                 {
                     retValue = false;

@@ -82,8 +82,8 @@ namespace Challenger
                 backBtn.BackgroundColor = Color.FromRgb(255, 0, 1);
                 backBtn.Clicked += Btn_Clicked;
 
-                // The user may be missing. The header then shows an empty nickname, but _CUser is
-                // still dereferenced later when values are loaded and saved.
+                // The user may be missing. The header then shows an empty nickname, and the
+                // profile values are neither loaded nor compared when saving.
                 User cUser = DatabaseHelper.GetUserById(SettingsHelper.LoggedUserId);
                 _CUser = cUser;
                 string username = string.Empty;
@@ -607,8 +607,8 @@ namespace Challenger
                 _P6.Text = DatabaseHelper.GetSetting("Pallino6ON");
                 if (String.IsNullOrEmpty(_P6.Text) || _P6.Text == "0")
                     _P6.Text = "125";
-                // _CUser is used here without a null check, unlike the weight lookup below.
-                _Eta.Date = _CUser.DateOfBirth;
+                if (_CUser != null)
+                    _Eta.Date = _CUser.DateOfBirth;
                 _Weight.Text = DatabaseHelper.GetSetting("Weight");
                 if (String.IsNullOrEmpty(_Weight.Text) || _Weight.Text == "0")
                 {
@@ -758,7 +758,7 @@ namespace Challenger
                 // replaced by a gender default of 75 for male and 55 otherwise.
                 if (weight <= 10)
                 {
-                    if (_CUser.Gender  == Gender.Male)
+                    if (_CUser != null && _CUser.Gender  == Gender.Male)
                         weight = 75;
                     else
                         weight = 55;
@@ -807,14 +807,14 @@ namespace Challenger
                 DatabaseHelper.SaveSettings(settings);
                 // The date is compared with the loaded profile date. It is written only when it
                 // changed.
-                if (_Eta.Date != _CUser.DateOfBirth)
+                if (_CUser != null && _Eta.Date != _CUser.DateOfBirth)
                     DatabaseHelper.UpdateUserDateOfBirth(_Eta.Date);
                 // Both weights are compared after truncating to whole numbers, so for example 75.4
                 // against 75 triggers no profile update, though the setting itself still holds
                 // 75.4.
-                if ((int)weight != (int)_CUser.Weight)
+                if (_CUser != null && (int)weight != (int)_CUser.Weight)
                     DatabaseHelper.UpdateUserWeight(weight);
-                if ((int)bikeWeight != (int)_CUser.BikeWeight)
+                if (_CUser != null && (int)bikeWeight != (int)_CUser.BikeWeight)
                     DatabaseHelper.UpdateUserBikeWeight(bikeWeight);
                 // Set only after every write succeeds, so a failed save is retried when the page
                 // disappears.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Challenger.Resources;
 using Plugin.Geolocator.Abstractions;
 using Rg.Plugins.Popup.Services;
@@ -16,18 +17,16 @@ namespace Challenger
         public static bool Skip;
 
         /// <summary>
-        /// async void: callers cannot await it, so SyncAll continues while listening is still
-        /// starting.
+        /// SyncAll waits for it, so listening has started before its finally block stops it.
         /// </summary>
-        public static async void initGPS(IGeolocator loc, LocationHelper myLoc)
+        public static async Task initGPS(IGeolocator loc, LocationHelper myLoc)
         {
             var requested = DatabaseHelper.GetSetting("GPSPermissionsRequested");
             if (!loc.IsListening && Xamarin.Forms.DependencyService.Get<ILocalize>().LocationServicesEnabled())
             {
-                // Listening starts when permission is granted, or when it is not granted and the
-                // stored request flag passes the check; the setting is written either way, even if
-                // starting fails.
-                if (((!Xamarin.Forms.DependencyService.Get<ILocalize>().CheckLocalizationPermission()) && (requested != null || !requested.ToLower().Equals("false"))) || Xamarin.Forms.DependencyService.Get<ILocalize>().CheckLocalizationPermission())
+                // Listening starts when permission is granted, or when it is not granted and has
+                // not been requested yet; the setting is written either way, even if starting fails.
+                if (((!Xamarin.Forms.DependencyService.Get<ILocalize>().CheckLocalizationPermission()) && (requested == null || requested.ToLower().Equals("false"))) || Xamarin.Forms.DependencyService.Get<ILocalize>().CheckLocalizationPermission())
                 {
                     try
                     {
@@ -84,7 +83,7 @@ namespace Challenger
             try
             {
                 //init gps
-                initGPS(loc, myLoc);
+                initGPS(loc, myLoc).Wait();
 
                 if (dlg != null)
                 {

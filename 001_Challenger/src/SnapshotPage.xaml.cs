@@ -115,7 +115,7 @@ namespace Challenger
 					// Circles[1] exists only if chgPoints was non-empty.
 					if (!iAmWinner) {
 						_Map.Circles [0].Center = new Position (ghostPoint.Latitude, ghostPoint.Longitude);
-					} else {
+					} else if (_Map.Circles.Count > 1) {
 						_Map.Circles [1].Center = new Position (ghostPoint.Latitude, ghostPoint.Longitude);
 					}
 				}
@@ -210,9 +210,8 @@ namespace Challenger
 			try {
 				await	CrossMedia.Current.Initialize();
 
-				// Only the camera capabilities are checked, even though the image is picked from
-				// the gallery.
-				if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
+				// The image is picked from the gallery, so only picking has to be supported.
+				if (!CrossMedia.Current.IsPickPhotoSupported)
 				{
 					return;
 				}
@@ -228,6 +227,7 @@ namespace Challenger
 					_Photo.Source = ImageSource.FromStream(() =>
 					{
 						var stream = file.GetStream();
+						_PhotoStream?.Dispose ();
 						_PhotoStream = file.GetStream ();
 						
 						return stream;

@@ -634,7 +634,8 @@ namespace Challenger
                             stopRec();
                         }
 
-                        if (fileName == "iconPause.png")
+                        // Only a pause asks; a pause icon still shown while paused just starts.
+                        if (fileName == "iconPause.png" && !_TrainingIsStarted)
                         {
                             if (await DisplayAlert("Pause", AppResources.PausePopupText, AppResources.PopupPausedComplete, AppResources.PopupPausedResume))
                             {
@@ -1145,7 +1146,8 @@ namespace Challenger
 
             LayoutHelper.UpdateLabel(ref lblHeartRateA, LayoutHelper.GetFormattedKmTeltalioManner(_CurrentAvgSpeedA.ToString()));
 
-            updateBox(myDistance, ref boxInside1);
+            // The bar is driven by the km value, because _Distance, the target, is in km too.
+            updateBox(_CurrentDistanceA, ref boxInside1);
 
             LayoutHelper.UpdateButtons(ref _StopButton, ref _StartStopIcon, _TrainingIsStarted);
         }
@@ -1774,6 +1776,11 @@ namespace Challenger
             if (_TrainingIsStarted && !_DontStop)
             {
                 stopRec();
+            }
+            else if (_TrainingAutoStopped)
+            {
+                // An auto-stop left the position handler attached; the page is left, so it goes.
+                _Locator.PositionChanged -= _Locator_PositionChanged;
             }
 
             // IamOUT makes every running timer return false on its next tick, so they stop after

@@ -209,11 +209,11 @@ namespace Challenger
 				{
 					TrainingPoint pt = points[i];
 					TrainingPoint prevPt = points[i - 1];
-					// The start time is taken from the second point, matching the loop that begins
-					// at index 1.
+					// The start time is taken from the first point, where the first leg's distance
+					// starts.
 					if (i == 1)
 					{
-						startDateTime = pt.SavedOn;
+						startDateTime = prevPt.SavedOn;
 					}
 
 					// Each leg is rounded to 2 decimals before being added, so many short legs can

@@ -243,11 +243,15 @@ namespace Challenger
                 }
 
                 // If the download fails, the page pops itself before any training record is
-                // created.
+                // created. The page is on the stack only once its caller has pushed it, so the
+                // alert and the pop are queued to run after that push.
                 if (downloadOK == false)
                 {
-                    DisplayAlert("Error", AppResources.ErrorDownloadingTraining, "OK");
-                    Navigation.PopAsync(true);
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await DisplayAlert("Error", AppResources.ErrorDownloadingTraining, "OK");
+                        await Navigation.PopAsync(true);
+                    });
                     return;
                 }
                 else {
@@ -260,8 +264,11 @@ namespace Challenger
                         long myTrainingLocalId = DatabaseHelper.CreateMyTraining(_Temp, _Wind, _Humidity, _SelectedRunId, trainingType, _Distance, _TrainingRun, workOffline);
                         if (myTrainingLocalId == 0)
                         {
-                            DisplayAlert("Error", AppResources.ErrorCreationTraining, "OK");
-                            Navigation.PopAsync(true);
+                            Device.BeginInvokeOnMainThread(async () =>
+                            {
+                                await DisplayAlert("Error", AppResources.ErrorCreationTraining, "OK");
+                                await Navigation.PopAsync(true);
+                            });
                             return;
                         }
                         else
@@ -283,10 +290,10 @@ namespace Challenger
                                 // Voice counters restart from stored progress when none were
                                 // passed in, so already-announced steps are not repeated.
                                 _VocalHelpKmCounter = float.Parse(Convert.ToInt32(t.LastDistance).ToString());
-                                _VocalHelpMinutesCounter = t.Duration;
+                                _VocalHelpMinutesCounter = t.Duration / 60;
                             }
+                            _TrainingPointShowingIndex = t.LastTrainingPointShowingIndex;
                         }
-                        _TrainingPointShowingIndex = t.LastTrainingPointShowingIndex;
                         SavedPoints = DatabaseHelper.GetPointsForTraining(_MyTrainingId);
                         if (_TrainingRun == null)
                         {
@@ -1008,7 +1015,8 @@ namespace Challenger
                         {
                             stopRec();
                         }
-                        if (ims.File == "iconPause.png")
+                        // Only a pause asks; a pause icon still shown while paused just starts.
+                        if (ims.File == "iconPause.png" && !_TrainingIsStarted)
                         {
                             if (await DisplayAlert("Pause", AppResources.PausePopupText, AppResources.PopupPausedComplete, AppResources.PopupPausedResume))
                             {
@@ -1900,6 +1908,7 @@ namespace Challenger
                             um = AppResources.Miles;
                             pum = AppResources.PerMile;
                             km3 = AppResources.VocaleHelpMessageAlone3MI;
+                            avSpeed = Math.Round(_CurrentAvgSpeedA * 0.621371, 1);
                             umDistance = distance * 0.621371;
                         }
                         text = $"{AppResources.VocaleHelpMessageAlone1}";
@@ -2037,6 +2046,7 @@ namespace Challenger
                             um = AppResources.Miles;
                             pum = AppResources.PerMile;
                             km3 = AppResources.VocaleHelpMessageAlone3MI;
+                            avSpeed = Math.Round(_CurrentAvgSpeedA * 0.621371, 1);
                             umDistance = distance * 0.621371;
                         }
                         text = $"{AppResources.VocaleHelpMessageAlone1}";
@@ -2331,6 +2341,11 @@ namespace Challenger
             if (_TrainingIsStarted && !_DontStop)
             {
                 stopRec();
+            }
+            else if (_TrainingAutoStopped)
+            {
+                // An auto-stop left the position handler attached; the page is left, so it goes.
+                _Locator.PositionChanged -= Locator_PositionChanged;
             }
             IamOUT = true;
             _TrainingIsStarted = false;

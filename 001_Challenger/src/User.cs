@@ -37,8 +37,8 @@ namespace Challenger
                 var parts = ui.DateOfBirth.Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length > 2) {
                     // The first two parts are swapped before parsing, so "25/12/1990" is tried as
-                    // "12/25/1990"; how that parses depends on the current culture.
-                    if (DateTime.TryParse($"{parts[1]}/{parts[0]}/{parts[2]}", out dob)) {
+                    // "12/25/1990" and read month first whatever the current culture.
+                    if (DateTime.TryParse($"{parts[1]}/{parts[0]}/{parts[2]}", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dob)) {
                         DateOfBirth = dob;
                     } else if (DateTime.TryParse(ui.DateOfBirth, out dob)) {
                         DateOfBirth = dob;

@@ -633,6 +633,12 @@ namespace Challenger
         {
             base.OnSizeAllocated(width, height);
 
+            // With no logged user the constructor returns before the start button is set.
+            if (_BtnStartActivity == null)
+            {
+                return;
+            }
+
             // The start button is hidden in landscape and shown again in portrait.
             if (width > height)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xamarin.Forms;
 
@@ -60,7 +61,7 @@ namespace Challenger.Droid
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(string.Format("Error in 'SaveTrainingPoints()':{0}", ex.Message));
+                throw new Exception(string.Format("Error in 'SaveTrainingPoints()':{0}", ex.Message));
             }
         }
 
@@ -81,7 +82,7 @@ namespace Challenger.Droid
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(string.Format("Error in 'SaveTrainingPoints()':{0}", ex.Message));
+                throw new Exception(string.Format("Error in 'SaveTrainingPoints()':{0}", ex.Message));
             }
         }
 
@@ -102,7 +103,7 @@ namespace Challenger.Droid
                 }
                 else
                 {
-                    string[] dateT = training.EndOn.ToString("MM/dd/yyyy HH:mm:ss").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] dateT = training.EndOn.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     string[] Date = dateT[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                     string dateIT = string.Format("{2}-{1}-{0} {3}", Date[2], Date[1].PadLeft(2, '0'), Date[0].PadLeft(2, '0'), dateT[1]);
                     trainingWS.End = dateIT;
@@ -110,12 +111,12 @@ namespace Challenger.Droid
 
                 trainingWS.Humidity = training.Humidity;
 
-                if ((training.StartOn.ToString()) == "0")
+                if (training.StartOn == DateTime.MinValue)
                 {
                     training.StartOn = DateTime.Now;
                 }
 
-                string[] dateT2 = training.StartOn.ToString("MM/dd/yyyy HH:mm:ss").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] dateT2 = training.StartOn.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 string[] Date2 = dateT2[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 string dateIT2 = string.Format("{2}-{1}-{0} {3}", Date2[2], Date2[1].PadLeft(2, '0'), Date2[0].PadLeft(2, '0'), dateT2[1]);
                 trainingWS.Start = dateIT2;
@@ -190,7 +191,7 @@ namespace Challenger.Droid
                     trainingPointWS.Longitude = trp.Longitude;
 
                     //metto ho is 14:45:21
-                    string[] dateT = trp.SavedOn.ToString("MM/dd/yyyy HH:mm:ss").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] dateT = trp.SavedOn.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     string[] Date = dateT[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                     string dateIT = string.Format("{2}-{1}-{0} {3}", Date[2], Date[1].PadLeft(2, '0'), Date[0].PadLeft(2, '0'), dateT[1]);
 
@@ -488,7 +489,7 @@ namespace Challenger.Droid
                 userInfo.FirstName = user.FirstName;
                 userInfo.LastName = user.LastName;
                 userInfo.Gender = user.Gender.ToString();
-                string[] dateT = user.DateOfBirth.ToString().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] dateT = user.DateOfBirth.ToString(CultureInfo.InvariantCulture).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 string[] Date = dateT[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 string dateIT = string.Format("{2}-{1}-{0}", Date[2], Date[1].PadLeft(2, '0'), Date[0].PadLeft(2, '0'));
                 userInfo.DateOfBirth = dateIT;
@@ -500,7 +501,7 @@ namespace Challenger.Droid
                 userInfo.Email = user.Email;
                 userInfo.Password = user.Psw;
 
-                string[] dateT2 = user.RegistrationDate.ToString().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] dateT2 = user.RegistrationDate.ToString(CultureInfo.InvariantCulture).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 string[] Date2 = dateT2[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 string dateIT2 = string.Format("{2}-{1}-{0}", Date2[2], Date2[1].PadLeft(2, '0'), Date2[0].PadLeft(2, '0'));
                 userInfo.IOSRegistrationDate = dateIT2;

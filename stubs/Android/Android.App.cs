@@ -1,6 +1,8 @@
 // Stand-in for Mono.Android's Android.App: Application, Activity, Service, PendingIntent and Notification
-// as 002 uses them. A foreground service's notification prints as one line.
+// as 002 uses them. A foreground service's notification prints as one line; from API 26 on, as on Android, one
+// without a created channel is rejected.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 using Xamarin.Forms.Platform.Android;
@@ -63,6 +65,10 @@ namespace Android.App
 
         public void StartForeground(int id, Notification notification)
         {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O && !NotificationManager.Channels.Contains(notification.ChannelId ?? ""))
+            {
+                throw new InvalidOperationException("Bad notification for startForeground: invalid channel for service notification");
+            }
             TextScreen.Outside("[notification] " + notification.Title + ": " + notification.Text);
         }
     }
@@ -75,8 +81,35 @@ namespace Android.App
         }
     }
 
+    public enum NotificationImportance
+    {
+        Low = 2
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        internal string Id { get; }
+
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+            Id = id;
+        }
+    }
+
+    public class NotificationManager : Java.Lang.Object
+    {
+        internal static readonly HashSet<string> Channels = new HashSet<string>();
+
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+            Channels.Add(channel.Id);
+        }
+    }
+
     public class Notification : Java.Lang.Object
     {
+        internal string ChannelId { get; set; }
+
         internal string Title { get; set; }
 
         internal string Text { get; set; }
@@ -87,6 +120,11 @@ namespace Android.App
 
             public Builder(Context context)
             {
+            }
+
+            public Builder(Context context, string channelId)
+            {
+                _notification.ChannelId = channelId;
             }
 
             public Builder SetContentTitle(string title)

@@ -34,7 +34,14 @@ namespace Android.Content
 
     public class Context : Java.Lang.Object
     {
+        public const string NotificationService = "notification";
+
         public string PackageName { get; internal set; }
+
+        public Java.Lang.Object GetSystemService(string name)
+        {
+            return name == NotificationService ? new NotificationManager() : null;
+        }
 
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {

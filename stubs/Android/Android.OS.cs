@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.OS: IBinder, Bundle, the battery names BatteryInfo reads, and Build, which
-// answers with this machine: model "Mono", release the host system's version.
+// answers with this machine: model "Mono", release the host system's version; its API level is 28, the app's target.
 namespace Android.OS
 {
     public interface IBinder
@@ -17,7 +17,15 @@ namespace Android.OS
         public static class VERSION
         {
             public static string Release => System.Environment.OSVersion.Version.ToString();
+
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
         }
+    }
+
+    public enum BuildVersionCodes
+    {
+        O = 26,
+        P = 28
     }
 
     public enum BatteryStatus

@@ -204,6 +204,16 @@ namespace Challenger.Tests
                     phone.WaitScreen("ActivitySelection");
                     Assert.DoesNotContain("MandatoryFieldsPage", phone.Output);
                 }
+                // a birthday of the year alone leaves the date to the user
+                using (var phone = Phone.AtLogin(server, socialAccount: "anna.neri@example.com;Anna;Neri;female;1985"))
+                {
+                    phone.Tap("Log in with Facebook");
+                    phone.WaitScreen("MandatoryFieldsPage");
+                    phone.Pick("IT - Italy", 20);
+                    phone.Pick("Eurosport", 1);
+                    phone.Tap("Next");
+                    Assert.Contains("picker:  [0 Male | 1 Female] = Female", phone.WaitScreen("OptionalFieldsPage"));
+                }
             }
         }
 
@@ -215,7 +225,7 @@ namespace Challenger.Tests
         {
             InProcess.Init();
             var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("en");
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT");
             try
             {
                 string email = Guid.NewGuid().ToString("N") + "@example.com";

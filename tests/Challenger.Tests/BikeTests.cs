@@ -25,10 +25,10 @@ namespace Challenger.Tests
             return Phone.AtHub(server, "bea@example.com", "bike-track.txt", "bike-sensors.txt");
         }
 
-        // Running voice off, biking every 0.1 km; then a ride from the hub, started.
-        static void RideWithBikeVoice(Phone phone)
+        // Running voice off, biking every 0.1 km (or the interval and unit given); then a ride from the hub, started.
+        static void RideWithBikeVoice(Phone phone, string km = "0.1", string unit = "0")
         {
-            phone.ChangeSettings(("Voice help every (km) (Running)", "0"), ("Voice help every (km) (Biking)", "0.1"));
+            phone.ChangeSettings(("Unit of measure", unit), ("Voice help every (km) (Running)", "0"), ("Voice help every (km) (Biking)", km));
             phone.StartFromHubOnBike();
             phone.StartRun();
         }
@@ -44,8 +44,8 @@ namespace Challenger.Tests
                 Assert.Contains("CADON.png", dashboard);
                 phone.StartRun();
                 phone.Wait(16);
-                // the speed readout: 36 km/h
-                Assert.Contains("Tre.png Sei.png kmh.png", phone.Screen);
+                // the cadence and speed readouts: 120 rpm, 36 km/h
+                Assert.Contains("Uno.png Due.png Zero.png CADON.png Tre.png Sei.png kmh.png", phone.Screen);
                 phone.Finish();
 
                 using (var db = phone.Database())
@@ -72,21 +72,24 @@ namespace Challenger.Tests
             }
         }
 
-        [Fact]
-        public void J25_VoiceCoachingFollowsTheBikeSettingsAndMuteSilencesIt()
+        [Theory]
+        [InlineData("0", "0.1", "100 metres. Average speed 36 kilometres per hour.", "200 metres")]
+        // in miles: 0.2 km is about 0.1 mi, told in feet, and 36 km/h is 22.4 mph
+        [InlineData("1", "0.2", "528 feet. Average speed 22.4 miles per hour.", "1056 feet")]
+        public void J25_VoiceCoachingFollowsTheBikeSettingsAndMuteSilencesIt(string unit, string km, string said, string muted)
         {
             using (var server = new Server())
             using (var phone = AtHub(server))
             {
-                RideWithBikeVoice(phone);
-                phone.WaitFor(20, "[speech] You have covered 100 metres. Average speed 36 kilometres per hour.");
+                RideWithBikeVoice(phone, km, unit);
+                phone.WaitFor(30, "[speech] You have covered " + said);
                 phone.Wait(0);
                 phone.TapLine("image: iconMute.png");
                 phone.Wait(12);
                 Assert.Contains("image: iconMuteOff.png", phone.Screen);
                 phone.TapLine("button: Pause");
                 phone.WaitScreen("alert");
-                Assert.DoesNotContain("200 metres", phone.Output);
+                Assert.DoesNotContain(muted, phone.Output);
                 Assert.DoesNotContain("[speech] Activity paused", phone.Output);
             }
         }

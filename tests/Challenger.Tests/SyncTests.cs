@@ -237,6 +237,23 @@ namespace Challenger.Tests
             }
         }
 
+        // Points of a sent training that the server could not take stay to send with the next sync.
+        [Fact]
+        public void PointsTheServerDidNotTakeStayToSend()
+        {
+            Environment.SetEnvironmentVariable("CHG_SERVICE_URL", "http://127.0.0.1:9/ChgService.asmx");
+            Training training = Finished(InProcess.SignedIn(7));
+            using (var connection = DependencyService.Get<ISQLite>().GetConnection())
+            {
+                connection.Execute("UPDATE TrainingPoint SET TrainingIdFromServer = 1 WHERE TrainingId = ?", training.Id);
+            }
+            LoaderPopupPage dialog = null;
+
+            SincroHelper.UploadTrainingPoints(ref dialog);
+
+            Assert.All(DatabaseHelper.GetPointsForTraining(training.Id), p => Assert.False(p.Synked));
+        }
+
         [Fact]
         public void AfterSkipTheRemainingTrainingsAreMarkedSkippedAndNotSent()
         {

@@ -13,7 +13,7 @@ namespace Challenger.Tests
     // Running from the hub (J9): a free run (J16), offline (J17), racing the latest offline run (J18), racing a past run
     // found on the server (J19), resuming (J21), the map screen (J22), the bars (J24), voice (J25), music (J26) and
     // leaving a run (J27). The phone runs the tracks in Data/: run-25s (12 km/h), run-fast-24s (18 km/h), run-stop-go
-    // (12 km/h with a 10 s stop), run-stop-run (12 km/h, a 12 s stop after 40 s), run-long (500 m a second); bob-40s
+    // (12 km/h with a 10 s stop), run-stop-run (12 km/h, a 12 s stop after 40 s and one 15 s later), run-long (500 m a second); bob-40s
     // and bob-90s (10 km/h) are the runs another user uploaded.
     public class TrainingTests
     {
@@ -121,6 +121,12 @@ namespace Challenger.Tests
                 string myself = phone.Screen;
                 Assert.DoesNotContain("label: Opponent\n", myself);
                 Assert.Contains("button: Load my training", myself);
+                // ann's last run on the server has no stat to race: the error, then the hub again
+                server.Proxy().SaveTrainingV3(new TrainingRunWS { Id = "0", User = "1", Start = DateTime.Now.AddHours(-1).ToString("MM-dd-yyyy HH:mm:ss", CultureInfo.InvariantCulture), TrainingMode = "No challenge", TrainingType = "Running", ChallengerWith = "0", Duration = 40 }, "Android", "Free(test)");
+                phone.TapLine("button: Race my last training");
+                Assert.Contains("Race against your last training?", phone.Answer());
+                Assert.Contains("The training could not be downloaded.", phone.Answer());
+                phone.WaitScreen("ActivitySelection");
 
                 phone.Pick("[0 No challenge", 6);
                 Assert.Contains("button: Resume Activity", phone.Screen);
@@ -316,6 +322,8 @@ namespace Challenger.Tests
                     }
                 }
 
+                // the voice every minute: the run started 10 minutes ago, so the first refresh tells the distance
+                phone.ChangeSettings(("Voice help type (Running)", "0"), ("Voice help every (minutes) (Running)", "1"));
                 string list = phone.StartFromHub(6);
                 Shows(list, @"\d+\. label: ann\n\d+\. label: .*\n\d+\. label: 0\.04");
                 phone.TapLine("label: ann");
@@ -323,6 +331,7 @@ namespace Challenger.Tests
                 phone.WaitScreen("TrainingPage");
                 phone.TapLine("button: Start");
                 phone.WaitFor("[speech] Activity resumed");
+                phone.WaitFor(10, "[speech] You have covered");
                 phone.Wait(6);
                 // the clock goes on from the 14 s already run
                 Shows(phone.Screen, @"\d+\. label: 0:00:(19|2\d)\n\d+\. label: Duration");
@@ -368,17 +377,23 @@ namespace Challenger.Tests
             }
         }
 
+        // A free run of run-stop-go, until standing still pauses it.
+        static void RunUntilPaused(Phone phone)
+        {
+            // no auto pause in the first 5 s (default 30)
+            phone.ChangeSettings(("No auto pause in the first (seconds)", "5"));
+            phone.StartFromHub(0);
+            phone.StartRun();
+            phone.WaitFor(30, "[speech] Activity paused", "button: Finish");
+        }
+
         [Fact]
         public void J22_StandingStillPausesTheRunAndMovingOnResumesIt()
         {
             using (var server = new Server())
             using (var phone = AtHub(server, "run-stop-go.txt"))
             {
-                // no auto pause in the first 5 s (default 30)
-                phone.ChangeSettings(("No auto pause in the first (seconds)", "5"));
-                phone.StartFromHub(0);
-                phone.StartRun();
-                phone.WaitFor(30, "[speech] Activity paused", "button: Finish");
+                RunUntilPaused(phone);
                 phone.WaitFor(20, "[speech] Activity resumed", "button: Pause");
                 phone.Wait(6);
                 phone.Finish();
@@ -427,10 +442,16 @@ namespace Challenger.Tests
                 phone.WaitFor(50, "[speech] Activity paused");
                 phone.Wait(0);
                 phone.WaitFor(20, "[speech] Activity resumed", "button: Pause");
-                phone.Wait(1);
+                phone.Wait(0);
+                // standing again: the map page opened while the race is paused is the only one that resumes it
+                phone.WaitFor(40, "[speech] Activity paused");
+                phone.Wait(0);
                 phone.TapLine("image: icon3.png");
                 phone.WaitScreen("TrainingPage");
-                phone.Wait(2);
+                int map = phone.Output.Length;
+                phone.WaitFor(30, "[speech] Activity resumed");
+                phone.Wait(3);
+                Assert.Single(Regex.Matches(phone.Output.Substring(map), Regex.Escape("[speech] Activity resumed")).Cast<Match>());
                 phone.Finish();
 
                 using (var db = phone.Database())
@@ -471,6 +492,36 @@ namespace Challenger.Tests
                 phone.StartFromHub(0);
                 phone.TapLine("image: iconMusic.png");
                 phone.WaitFor("[activity] android.intent.action.MAIN com.google.android.music");
+            }
+        }
+
+        // A run left while standing auto-paused stays as it was left while the next run moves.
+        [Fact]
+        public void J27_ARunLeftWhileAutoPausedIsNotResumedByTheNextRun()
+        {
+            using (var server = new Server())
+            using (var phone = AtHub(server, "run-stop-go.txt"))
+            {
+                RunUntilPaused(phone);
+                phone.TapLine("image: menuIcon.png");
+                Assert.Contains("Leave this activity?", phone.Answer());
+                phone.WaitForHub();
+                int left;
+                using (var db = phone.Database())
+                {
+                    left = db.Table<TrainingPoint>().Count();
+                }
+                int hub = phone.Output.Length;
+
+                phone.StartFromHub(0);
+                phone.StartRun();
+                phone.Wait(12);
+                Assert.DoesNotContain("[speech] Activity resumed", phone.Output.Substring(hub));
+                using (var db = phone.Database())
+                {
+                    long leftId = db.Table<Training>().OrderBy(t => t.Id).First().Id;
+                    Assert.Equal(left, db.Table<TrainingPoint>().Count(p => p.TrainingId == leftId));
+                }
             }
         }
 

@@ -169,7 +169,7 @@ namespace Challenger.Helper
                             // In ja and zh the duration comes before the distance, so the argument
                             // order differs from the other languages and must stay matched to the
                             // placeholders.
-                            message = string.Format("{0} {1}は{2}分で{3}{4}キロ走った", cUser.FirstName, cUser.LastName, minutes, distance, um);
+                            message = string.Format("{0} {1}は{2}分で{3}{4}走った", cUser.FirstName, cUser.LastName, minutes, distance, um);
                         }
                         else if (hours == 1)
                         {
@@ -197,15 +197,15 @@ namespace Challenger.Helper
                     case "zh":
                         if (hours == 0)
                         {
-                            message = string.Format("{0} {1}在{2}分钟内跑了{3}{4}公里", cUser.FirstName, cUser.LastName, minutes, distance, um);
+                            message = string.Format("{0} {1}在{2}分钟内跑了{3}{4}", cUser.FirstName, cUser.LastName, minutes, distance, um);
                         }
                         else if (hours == 1)
                         {
-                            message = string.Format("{0} {1}在{2}小时{3}分钟内跑了{4}{5}公里", cUser.FirstName, cUser.LastName, hours, minutes, distance, um);
+                            message = string.Format("{0} {1}在{2}小时{3}分钟内跑了{4}{5}", cUser.FirstName, cUser.LastName, hours, minutes, distance, um);
                         }
                         else
                         {
-                            message = string.Format("{0} {1}在{2}小时{3}分钟内跑了{4}{5}公里", cUser.FirstName, cUser.LastName, hours, minutes, distance, um);
+                            message = string.Format("{0} {1}在{2}小时{3}分钟内跑了{4}{5}", cUser.FirstName, cUser.LastName, hours, minutes, distance, um);
                         }
                         break;
                     case "pt":
@@ -215,7 +215,7 @@ namespace Challenger.Helper
                         }
                         else if (hours == 1)
                         {
-                            message = string.Format("{0} {1} correr {2}{3} em {4} hora e {5} minutos", cUser.FirstName, cUser.LastName, distance, um, hours, minutes);
+                            message = string.Format("{0} {1} correu {2}{3} em {4} hora e {5} minutos", cUser.FirstName, cUser.LastName, distance, um, hours, minutes);
                         }
                         else
                         {

@@ -85,9 +85,9 @@ namespace Challenger.NonPersistent
 
 				foreach (var d in foundDevices)
 				{
-					// Not awaited, so the HeartRate/Cadence check below usually runs before any
-					// connection completes and rarely stops the loop early.
-					checkToConnectAsync(d);
+					// Awaited, so the HeartRate/Cadence check below sees this device's setup and
+					// stops the loop once both sensors are found.
+					await checkToConnectAsync(d);
 
 					if (HeartRate != null && Cadence != null)
 						break;
@@ -176,8 +176,8 @@ namespace Challenger.NonPersistent
 												TotalRotationCounter = TotalRotationCounter - _StartWheel;
 
 												// Time rollovers are tracked on byte 3 only, with
-												// a 255-per-wrap step (nothing reads this total).
-												TotalTimeCounter = val[3] + (255 * _TimeCounter);
+												// the same 256-per-wrap step as rotations.
+												TotalTimeCounter = val[3] + (256 * _TimeCounter);
 											}
 										};
 										await character.StartUpdatesAsync();
@@ -213,14 +213,23 @@ namespace Challenger.NonPersistent
 						{
 							if (character.CanWrite && character.Name.ToLower().Contains("measurement"))
 							{
-								// Bytes 1 to 4 are zeroed in place on the cached last packet,
-								// which then also becomes the comparison base for rollover
-								// detection.
+								// Bytes 1 to 4 are zeroed in place on the cached last packet
+								// (a 5-byte one when none or a shorter one arrived), which then
+								// also becomes the comparison base for rollover detection.
+								if (LastCadRate == null || LastCadRate.Length < 5)
+								{
+									Array.Resize(ref LastCadRate, 5);
+								}
 								LastCadRate[1] = 0;
 								LastCadRate[2] = 0;
 								LastCadRate[3] = 0;
 								LastCadRate[4] = 0;
-								await character.WriteAsync(this.LastCadRate);
+								if (await character.WriteAsync(this.LastCadRate))
+								{
+									_RotationCounter = 0;
+									_TimeCounter = 0;
+									_StartWheel = 0;
+								}
 							}
 						}
 					}

@@ -68,7 +68,8 @@ namespace Challenger.TourRegistration
 
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
-					file.GetStream().CopyTo(memoryStream);
+					using (Stream stream = file.GetStream())
+						stream.CopyTo(memoryStream);
 					medicalCertificate = memoryStream.ToArray();
 					// Ticks this button and resets the other one's text, so only the last source
 					// shows a tick.
@@ -104,7 +105,8 @@ namespace Challenger.TourRegistration
 
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
-					file.GetStream().CopyTo(memoryStream);
+					using (Stream stream = file.GetStream())
+						stream.CopyTo(memoryStream);
 					medicalCertificate = memoryStream.ToArray();
 					ButtonPickImage.Text = "✔";
 					ButtonTakeImage.Text = AppResources.TakeImage;

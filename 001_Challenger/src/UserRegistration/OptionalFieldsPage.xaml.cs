@@ -29,8 +29,9 @@ namespace Challenger.UserRegistration
 
             if (socialLogin && socialUser != null)
             {
-                if (_SocialUser.Birthday != null)
-                    BirthDateTextBox.Date = DateTime.Parse(socialUser.Birthday);
+                DateTime birthday;
+                if (DateTime.TryParse(socialUser.Birthday, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out birthday))
+                    BirthDateTextBox.Date = birthday;
 
                 if(!string.IsNullOrEmpty(_SocialUser.Gender))
                     GenderPicker.SelectedIndex = socialUser.Gender == "male" ? 0 : 1;
@@ -86,7 +87,7 @@ namespace Challenger.UserRegistration
                 else
                     _Registration.Activity = "Bike";
 
-                _Registration.DateOfBirth = BirthDateTextBox.Date.ToString("dd/MM/yyyy");
+                _Registration.DateOfBirth = BirthDateTextBox.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                 _Registration.License = License.Trial.ToString();
                 _Registration.Level = 0;
 

@@ -238,7 +238,7 @@ namespace Challenger.UserTrainings
                         MaxDiffAltitudeValueLabel.Text = Math.Round(TrainingHelper.GetMaxDiffAltitude(points), 1).ToString();
                         MaxSlopeValueLabel.Text = Math.Round(TrainingHelper.GetMaxSlope(points), 1).ToString();
 
-                        double previousAltitude = 0;
+                        double previousAltitude = double.NaN;
                         int rowCounter = 0;
                         // Page keys start at 1 to match _TablePageIndex. Page 1 always exists once
                         // points are present, even if the loop adds no rows.
@@ -273,10 +273,9 @@ namespace Challenger.UserTrainings
                             string umSpeed = avgSpeed.ToString();
                             double alt = Math.Round(TrainingHelper.GetAltitudeAtDistance(points, distInKm), 0);
                             double diffInAlt = 0;
-                            // The altitude difference stays 0 on the first row. It also stays 0 on
-                            // any row that follows one whose rounded altitude was exactly 0,
-                            // because 0 doubles as the "no previous row" marker.
-                            if (previousAltitude != 0)
+                            // The altitude difference stays 0 on the first row, where there is no
+                            // previous altitude yet (NaN).
+                            if (!double.IsNaN(previousAltitude))
                             {
                                 diffInAlt = Math.Round(alt - previousAltitude, 2);
                             }
@@ -323,6 +322,7 @@ namespace Challenger.UserTrainings
                 {
                     TrainingStepGrid.Children.Remove(v);
                 }
+                TrainingStepGrid.RowDefinitions.Clear();
 
                 // A missing page key simply leaves the grid empty. Only the pager label and the
                 // buttons are still updated.

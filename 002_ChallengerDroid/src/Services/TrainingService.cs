@@ -23,8 +23,14 @@ namespace Challenger.Droid.Services
 
 		void RegisterForegroundService()
 		{
+			// From Android 8 a foreground notification needs a channel; creating it again changes nothing.
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+			{
+				((NotificationManager)GetSystemService(NotificationService)).CreateNotificationChannel(new NotificationChannel("challenger", "Challenger", NotificationImportance.Low));
+			}
+
 			// Ongoing keeps the notification from being swiped away while the service runs.
-			Notification notification = new Notification.Builder(this)
+			Notification notification = (Build.VERSION.SdkInt >= BuildVersionCodes.O ? new Notification.Builder(this, "challenger") : new Notification.Builder(this))
 				.SetContentTitle("Challenger")
 				.SetContentText("Challenger is running")
 				.SetSmallIcon(Resource.Drawable.cardioCloud)

@@ -52,17 +52,23 @@ namespace Challenger.Tests.Driver
         {
             var phone = AtLogin(server, track, sensors, photo);
             phone.SignIn(email);
-            phone.WaitScreen("ActivitySelection");
-            phone.WaitFor("[loading] hidden");
-            phone.Wait(3);
-            // the ad popup, if it is still there
-            while (phone.Screen.StartsWith("--- popup"))
-            {
-                phone.Do("back");
-                phone.Wait(1);
-            }
-            Assert.StartsWith("--- ActivitySelection", phone.Screen);
+            phone.WaitForHub();
             return phone;
+        }
+
+        // The hub once its sync and the popups that follow it are gone.
+        public void WaitForHub()
+        {
+            WaitScreen("ActivitySelection");
+            WaitFor("[loading] hidden");
+            Wait(3);
+            // the ad popup, if it is still there
+            while (Screen.StartsWith("--- popup"))
+            {
+                Do("back");
+                Wait(1);
+            }
+            Assert.StartsWith("--- ActivitySelection", Screen);
         }
 
         // From the hub: types each value into the entry below its label on the settings page (or picks that index
