@@ -72,9 +72,7 @@ namespace Challenger.Droid.BridgeClass
 
                             bool acCharge = chargePlug == (int)BatteryPlugged.Ac;
 
-                            bool wirelessCharge = false;
-
-                            wirelessCharge = chargePlug == (int)BatteryPlugged.Wireless;
+                            bool wirelessCharge = chargePlug == (int)BatteryPlugged.Wireless;
 
                             // This overwrites the status-based value, so only a recognised plug
                             // type decides whether the device counts as charging.
@@ -140,9 +138,7 @@ namespace Challenger.Droid.BridgeClass
 
                             bool acCharge = chargePlug == (int) BatteryPlugged.Ac;
 
-                            bool wirelessCharge = false;
-
-                            wirelessCharge = chargePlug == (int) BatteryPlugged.Wireless;
+                            bool wirelessCharge = chargePlug == (int) BatteryPlugged.Wireless;
 
                             // As in Status, the plug type alone decides charging; a Charging or
                             // Full status without a recognised plug still yields Battery.

@@ -1,4 +1,4 @@
-// Added to the web reference: the proxy class Challenger.Droid.ChgService.ChgService that ServiceCall.cs
+// Part of the web reference: the proxy class Challenger.Droid.ChgService.ChgService that ServiceCall.cs
 // creates, in the usual generated SOAP 1.1 document/literal style, with only the members ServiceCall
 // calls. Its Url points at this machine: the environment variable CHG_SERVICE_URL, else the app
 // setting "ChgServiceUrl" of the exe's .config, else http://127.0.0.1:8080/ChgService.asmx.

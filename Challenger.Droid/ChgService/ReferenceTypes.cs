@@ -1,6 +1,6 @@
-// Added to the web reference: the data types and completed-event arguments that Reference.cs and the
-// delegates in ChgService.cs name but the first commit lacked, in the same generated style. Shapes
-// follow their use in ServiceCall.cs. The server stand-in (stubs/ChgServer) compiles this file with
+// Part of the web reference: the data types and completed-event arguments that Reference.cs and the
+// delegates in ChgService.cs name, in the same generated style. Shapes follow their use in
+// ServiceCall.cs. The server stand-in (stubs/ChgServer) compiles this file with
 // Reference.cs, so both ends share one XML shape.
 #pragma warning disable 1591
 

@@ -1,7 +1,7 @@
 namespace Challenger.Droid
 {
 	// Resource ids the designers lack: the intro video (res/raw) and the notification icon of TrainingService.
-	// They clash with no id in Resource.designer.cs (drawables) or Resource.2.designer.cs (xml).
+	// They clash with no id in Resource.designer.cs (drawables) or Resource.StyleAndXml.designer.cs (xml).
 	public partial class Resource
 	{
 		public partial class Drawable
