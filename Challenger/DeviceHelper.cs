@@ -59,30 +59,29 @@ namespace Challenger
 		/// <returns>The report scroll view height.</returns>
 		/// <param name="alone">Is in multiple view, or alone </param>/
 		internal static double GetReportScrollViewHeight(bool alone, bool landscape) {
-            // The value is a scroll height despite the name; 350 is the result for iOS models
-            // whose name has neither "X" nor "Plus".
-            double screenInches = 350;
+            // 350 is the result for iOS models whose name has neither "X" nor "Plus".
+            double scrollViewHeight = 350;
             if (Device.RuntimePlatform == "Android") {
-                screenInches = 300;
+                scrollViewHeight = 300;
                 if (!alone)
-                    screenInches = 200;
+                    scrollViewHeight = 200;
                 // Landscape is checked last, so it wins over the not-alone value: Android, not
                 // alone, landscape gives 400.
                 if (landscape)
-                    screenInches = 400;
+                    scrollViewHeight = 400;
             } else {
                 string dm = DependencyService.Get<IDeviceInfo>().DeviceModel();
                 // "X" is checked before "Plus", so a model name containing both gets 450.
                 if (dm.Contains("X"))
                 {
-                    screenInches = 450;
+                    scrollViewHeight = 450;
                 }
                 else if (dm.Contains("Plus"))
                 {
-                    screenInches = 400;
+                    scrollViewHeight = 400;
                 }
             }
-            return screenInches;
+            return scrollViewHeight;
         }
 
         public static void OpenProVersionInStore()

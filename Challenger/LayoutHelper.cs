@@ -773,12 +773,11 @@ namespace Challenger
                 };
 
                 Image img = LayoutHelper.GetIcon("logoLeft.png", 30);
-                Image menuIconNew = menuIcon;
                 img.HorizontalOptions = LayoutOptions.Start;
-                menuIconNew.HorizontalOptions = LayoutOptions.End;
+                menuIcon.HorizontalOptions = LayoutOptions.End;
                 headerGrid.Children.Add(img, 0, 0);
                 headerGrid.Children.Add(LayoutHelper.GetLogo(), 1, 0);
-                headerGrid.Children.Add(menuIconNew, 2, 0);
+                headerGrid.Children.Add(menuIcon, 2, 0);
 
                 return headerGrid;
             }
@@ -822,7 +821,6 @@ namespace Challenger
                     }
                 };
 
-                Grid grid = toolbarGrid;
                 int numSeparator = getHowManySeparatorIcon(toolbarIcons);
                 // This counts on at least one icon that is not a separator. If every entry is a
                 // separator, the divisor is zero.
@@ -831,9 +829,9 @@ namespace Challenger
                 {
                     // Column definitions are only added here and never cleared. The grid is
                     // freshly built above, so there is one column per icon.
-                    if (grid.ColumnDefinitions == null)
+                    if (toolbarGrid.ColumnDefinitions == null)
                     {
-                        grid.ColumnDefinitions = new ColumnDefinitionCollection();
+                        toolbarGrid.ColumnDefinitions = new ColumnDefinitionCollection();
                     }
                     double myColSize = colSize;
                     FileImageSource src = anIcon.Source as FileImageSource;
@@ -849,7 +847,7 @@ namespace Challenger
                             }
                         }
                     }
-                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(myColSize, GridUnitType.Star) });
+                    toolbarGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(myColSize, GridUnitType.Star) });
                 }
 
                 // Icon order decides column order. Every icon is wrapped in its own tap grid that
@@ -858,7 +856,7 @@ namespace Challenger
                 foreach (Image anIcon in toolbarIcons)
                 {
                     Image img = anIcon;
-                    grid.Children.Add(CreateIconGrid(ref img, ref iconTapGesture), ix++, 0);
+                    toolbarGrid.Children.Add(CreateIconGrid(ref img, ref iconTapGesture), ix++, 0);
                 }
                 return toolbarGrid;
             }
@@ -1989,7 +1987,7 @@ namespace Challenger
                     };
                     distanceLabel.GestureRecognizers.Add(runIdTapGesture);
 
-                    CustomLabel timeLabel = new CustomLabel
+                    CustomLabel avPaceLabel = new CustomLabel
                     {
                         Name = tr.OidFromServer.ToString(),
                         Text = paceOrSpeed,
@@ -2000,9 +1998,9 @@ namespace Challenger
                         BackgroundColor = Color.Black,
                         HorizontalOptions = LayoutOptions.FillAndExpand
                     };
-                    timeLabel.GestureRecognizers.Add(runIdTapGesture);
+                    avPaceLabel.GestureRecognizers.Add(runIdTapGesture);
 
-                    CustomLabel sourceLabel = new CustomLabel
+                    CustomLabel durLabel = new CustomLabel
                     {
                         Name = tr.OidFromServer.ToString(),
                         Text = dur,
@@ -2013,7 +2011,7 @@ namespace Challenger
                         BackgroundColor = Color.Black,
                         HorizontalOptions = LayoutOptions.FillAndExpand
                     };
-                    sourceLabel.GestureRecognizers.Add(runIdTapGesture);
+                    durLabel.GestureRecognizers.Add(runIdTapGesture);
 
                     Label endLabel = new Label
                     {
@@ -2025,8 +2023,8 @@ namespace Challenger
                     // order as the virtual header.
                     _ActiveUsrGrid.Children.Add(nicknameLabel, col++, row);
                     _ActiveUsrGrid.Children.Add(distanceLabel, col++, row);
-                    _ActiveUsrGrid.Children.Add(sourceLabel, col++, row);
-                    _ActiveUsrGrid.Children.Add(timeLabel, col++, row);
+                    _ActiveUsrGrid.Children.Add(durLabel, col++, row);
+                    _ActiveUsrGrid.Children.Add(avPaceLabel, col++, row);
                     row += 1;
                 }
                 sv.Content = _ActiveUsrGrid;
@@ -2182,7 +2180,6 @@ namespace Challenger
             {
                 string str = string.Empty;
                 decimal dec;
-                dec = 0;
                 if (decimal.TryParse(input, out dec))
                 {
                     if (bikePage == false)
@@ -2224,7 +2221,6 @@ namespace Challenger
             {
                 string str = string.Empty;
                 decimal dec;
-                dec = 0;
                 if (decimal.TryParse(input, out dec))
                 {
                     // decimal.ToString() follows the current culture. The '.' split finds a
@@ -2263,7 +2259,6 @@ namespace Challenger
             try
             {
                 decimal dec;
-                dec = 0;
                 bool inf1 = false;
                 if (decimal.TryParse(input, out dec))
                 {
@@ -2643,8 +2638,7 @@ namespace Challenger
         {
             try
             {
-                double challengerDist = challengerDistance;
-                if (challengerDist <= 0)
+                if (challengerDistance <= 0)
                 {
                     return string.Empty;
                 }
@@ -2658,7 +2652,7 @@ namespace Challenger
                 // Otherwise it returns empty.
                 if ((Convert.ToDouble(challangerTR.Duration) / 60) >= myDuration)
                 {
-                    return LayoutHelper.GetFormattedMinute(System.Math.Round(double.Parse(myDurationStr) / challengerDist, 2).ToString());
+                    return LayoutHelper.GetFormattedMinute(System.Math.Round(double.Parse(myDurationStr) / challengerDistance, 2).ToString());
                 }
                 return string.Empty;
             }
@@ -2688,7 +2682,7 @@ namespace Challenger
                 }
                 // Same formula as GetAvgPaceA. Negative results are clamped to 0. Empty when
                 // distance <= 0 or the local training is missing.
-                double myDuration = Convert.ToDouble(duration) / 60;
+                double myDuration = duration / 60;
                 string myDurationStr = myDuration.ToString();
                 double myPaceAsDouble = System.Math.Round(double.Parse(myDurationStr) / distance, 2);
                 if (myPaceAsDouble < 0)
@@ -2954,9 +2948,7 @@ namespace Challenger
                     grid.Children.Add(CreateLabel($"{System.Math.Round(chgAltTot, 0)}", width, Color.White), 2, 7);
                     grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetMaxDiffAltitude(chgPoints, myTr.OppoDistance), 0)}", width, Color.White), 2, 8);
                     grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetMaxSlope(chgPoints, myTr.OppoDistance), 1)}", width, Color.White), 2, 9);
-                    // _DividendForKmLabel is 10, which here is just the last row index (avg
-                    // power).
-                    grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetAvgPower(chgPoints), 1)}", width, Color.White), 2, _DividendForKmLabel);
+                    grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetAvgPower(chgPoints), 1)}", width, Color.White), 2, 10);
                 }
 
                 double altB = System.Math.Round(TrainingHelper.GetFirstAltitude(myPoints), 0);
@@ -2972,7 +2964,7 @@ namespace Challenger
                 grid.Children.Add(CreateLabel($"{System.Math.Round(altTot, 0)}", width, Color.White), 1, 7);
                 grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetMaxDiffAltitude(myPoints, myTr.MyDistance), 0)}", width, Color.White), 1, 8);
                 grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetMaxSlope(myPoints, myTr.MyDistance), 1)}", width, Color.White), 1, 9);
-                grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetAvgPower(myPoints), 1)}", width, Color.White), 1, _DividendForKmLabel);
+                grid.Children.Add(CreateLabel($"{System.Math.Round(TrainingHelper.GetAvgPower(myPoints), 1)}", width, Color.White), 1, 10);
 
                 return grid;
             }
@@ -3425,7 +3417,7 @@ namespace Challenger
                         new ColumnDefinition { Width = new GridLength(colDistanceWidth, GridUnitType.Absolute)},
                         new ColumnDefinition { Width = new GridLength(colWidth, GridUnitType.Absolute)},
                         new ColumnDefinition { Width = new GridLength(colWidth, GridUnitType.Absolute)},
-                        new ColumnDefinition { Width = new GridLength(colWidthL + _DividendForKmLabel, GridUnitType.Absolute)},
+                        new ColumnDefinition { Width = new GridLength(colWidthL + 10, GridUnitType.Absolute)},
                         new ColumnDefinition { Width = new GridLength(colWidthL + 60, GridUnitType.Absolute)},
                         new ColumnDefinition { Width = new GridLength(colWidthL , GridUnitType.Absolute)},
                         new ColumnDefinition { Width = new GridLength(colWidthL, GridUnitType.Absolute)},
@@ -3635,8 +3627,8 @@ namespace Challenger
                     int n = int.Parse(number[i].ToString());
                     if (n >= 0 && n < 10)
                     {
-                        string number3 = getStringNumber(n);
-                        CachedImage img = LayoutHelper.GetLabelCachedImage(string.Format("{0}.png", number3), LayoutOptions.End, LayoutOptions.Start, width);
+                        string imageName = getStringNumber(n);
+                        CachedImage img = LayoutHelper.GetLabelCachedImage(string.Format("{0}.png", imageName), LayoutOptions.End, LayoutOptions.Start, width);
                         list.Add(img);
                     }
                 }

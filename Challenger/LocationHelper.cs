@@ -129,7 +129,7 @@ namespace Challenger
             {
                 // A null speed or duration makes the nullable arithmetic null and the cast throw,
                 // which surfaces as the wrapped exception.
-                if (duration == 0 && duration.HasValue)
+                if (duration == 0)
                 {
                     dist = 0;
                 }
@@ -344,10 +344,8 @@ namespace Challenger
                 // Goes through string and float parsing, so any parse error returns false through
                 // the catch.
                 var speed = ConvertSpeedToKmh(float.Parse(position.Speed.ToString()));
-                var distance = 0.0;
-
                 // Duration 1 means one second: at 3.6 km/h this adds 0.001 km.
-                distance = prevDistance + GetDistance(speed, 1);
+                var distance = prevDistance + GetDistance(speed, 1);
 
                 if ((speed > 2) && (Math.Round(distance, 4) > Math.Round(prevDistance, 4)))
                 {

@@ -1131,10 +1131,10 @@ namespace Challenger
         {
             try
             {
-                float avSpeed = 0;
-                float duration = 0;
-                float avSpeed2 = 0;
                 float avPace = 0;
+                float duration = 0;
+                float avHeartRate = 0;
+                float avSpeed = 0;
                 float distance = 0;
                 double avPowerNoZero = 0;
                 double maxPower = 0;
@@ -1182,32 +1182,30 @@ namespace Challenger
                         // trainingPointNoZero gives the average of the non-zero readings only.
                         avPowerNoZero += point.Power;
 
-                        avPace += Math.Abs(point.Speed);
-                        avSpeed2 += point.HeartRate;
+                        avSpeed += Math.Abs(point.Speed);
+                        avHeartRate += point.HeartRate;
                         trainingPointCounter++;
 
                         if (point.Power > 0)
                             trainingPointNoZero++;
                     }
-                    // Despite its name, avPace holds the mean absolute speed and avSpeed2 the mean
-                    // heart rate; they are stored crosswise below.
-                    avPace = avPace / savedTrainingPoint.Count;
+                    avSpeed = avSpeed / savedTrainingPoint.Count;
                     distance = float.Parse(savedTrainingPoint[savedTrainingPoint.Count - 1].ProgressiveDistance.ToString());
                     // LastPace is parsed back through a string, so it depends on the current
                     // culture's number format.
-                    avSpeed = float.Parse(tr.LastPace.ToString());
-                    avSpeed2 = avSpeed2 / savedTrainingPoint.Count;
-                    if (float.IsNaN(avSpeed2)) avSpeed2 = 0;
-                    if (float.IsNaN(avPace)) avPace = 0;
+                    avPace = float.Parse(tr.LastPace.ToString());
+                    avHeartRate = avHeartRate / savedTrainingPoint.Count;
+                    if (float.IsNaN(avHeartRate)) avHeartRate = 0;
                     if (float.IsNaN(avSpeed)) avSpeed = 0;
+                    if (float.IsNaN(avPace)) avPace = 0;
                     if (float.IsNaN(distance)) distance = 0;
                     if (float.IsNaN(duration)) duration = 0;
                 }
 
                 TrainingStat trStat = new TrainingStat();
-                trStat.AvHeartRate = avSpeed2;
-                trStat.AvSpeed = avPace;
-                trStat.AvPace = avSpeed;
+                trStat.AvHeartRate = avHeartRate;
+                trStat.AvSpeed = avSpeed;
+                trStat.AvPace = avPace;
                 trStat.Distance = distance;
                 trStat.TotalTime = duration;
                 trStat.AvgPower = trainingPointNoZero != 0 ? (float)avPowerNoZero / trainingPointNoZero : 0;
