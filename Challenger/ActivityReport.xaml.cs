@@ -523,18 +523,18 @@ namespace Challenger
 		void goToActivitySelection(bool showSharePopup)
 		{
 
-			var m = false;
-			// m is true only for trainings of type "Running".
+			var showBanner = false;
+			// showBanner is true only for trainings of type "Running".
 			if (_MyTr != null && _MyTr.TrainingType == "Running")
-				m = true;
+				showBanner = true;
 
 			ActivitySelection act;
 			// Only the share path passes the training and both point lists on. The home path opens
 			// the selection page without them.
 			if (showSharePopup)
-				act = new ActivitySelection(m, _MyTr, _Points, _ChgPoints, _NoSocialShare);
+				act = new ActivitySelection(showBanner, _MyTr, _Points, _ChgPoints, _NoSocialShare);
 			else
-				act = new ActivitySelection(m, null, null, null, true);
+				act = new ActivitySelection(showBanner, null, null, null, true);
 
 			NavigationPage.SetHasNavigationBar(act, false);
 			Navigation.PushAsync(act);

@@ -48,8 +48,8 @@ namespace Challenger
         Label lblSpeedB;
         Label lblAvPaceA;
         Label lblAvPaceB;
-        Label lblHeartRateA;
-        Label lblHeartRateB;
+        Label lblAvSpeedA;
+        Label lblAvSpeedB;
         Grid lblDurationA;
         Grid lblKcalA;
         Grid lblCad;
@@ -1664,7 +1664,7 @@ namespace Challenger
                     _Locator.PositionChanged -= Locator_PositionChanged;
                 }
                 //Updating training
-                DatabaseHelper.StopTraining(_MyTrainingId, Convert.ToInt32(_CurrentTotalSecondsA));
+                DatabaseHelper.StopTraining(_MyTrainingId, _CurrentTotalSecondsA);
                 DatabaseHelper.SaveLastTrainingPointShowingIndex(_MyTrainingId, _TrainingPointShowingIndex);
 
                 if (!DependencyService.Get<IAudio>().OtherAudioPlaying() && _VocalHelpOn && _CurrentTotalSecondsA > 0 && !mute && !_LastSpeek.Equals(AppResources.VocaleHelpPause))
@@ -1743,16 +1743,16 @@ namespace Challenger
                     TimeSpan.FromSeconds(1), () => recStart == _RecStarts && manageIdlePosition()
                 );
 
-                bool itMustRun = DependencyService.Get<IAudio>().OtherAudioPlaying();
+                bool otherAudioPlaying = DependencyService.Get<IAudio>().OtherAudioPlaying();
 
-                if (!itMustRun && _VocalHelpOn && _CurrentTotalSecondsA > 0 && !mute && !_LastSpeek.Equals(AppResources.VocaleHelpResume))
+                if (!otherAudioPlaying && _VocalHelpOn && _CurrentTotalSecondsA > 0 && !mute && !_LastSpeek.Equals(AppResources.VocaleHelpResume))
                 {
                     _LastSpeek = AppResources.VocaleHelpResume;
                     DependencyService.Get<IAudio>().ActivateSession();
                     await CrossTextToSpeech.Current.Speak(AppResources.VocaleHelpResume);
                     DependencyService.Get<IAudio>().DeActivateSession();
                 }
-                else if (!itMustRun && _VocalHelpOn && _CurrentTotalSecondsA == 0 && !mute && !_LastSpeek.Equals(AppResources.ActivityStarted))
+                else if (!otherAudioPlaying && _VocalHelpOn && _CurrentTotalSecondsA == 0 && !mute && !_LastSpeek.Equals(AppResources.ActivityStarted))
                 {
                     _LastSpeek = AppResources.ActivityStarted;
                     DependencyService.Get<IAudio>().ActivateSession();
@@ -1870,8 +1870,7 @@ namespace Challenger
                 // movement is ignored, and the first one that does restarts recording.
                 if (!_TrainingIsStarted && _TrainingAutoStopped && _AutoMapPauseStartBike)
                 {
-                    bool isCurrentPlusTen = LocationHelper.DistanceIsChanged(e.Position, _CheckDistanceCurrent);
-                    if (isCurrentPlusTen)
+                    if (LocationHelper.DistanceIsChanged(e.Position, _CheckDistanceCurrent))
                     {
                         _TrainingIsStarted = true;
                         startRec();
@@ -1971,12 +1970,10 @@ namespace Challenger
             try
             {
                 _CheckDistancePrev = _CheckDistanceCurrent;
-                double checkDistance = 0;
                 // The check distance adds one second of travel at the current speed on every fix,
                 // regardless of the real interval. It is used only to decide when an auto-paused
                 // ride has moved again.
-                checkDistance = _CheckDistancePrev + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), 1);
-                _CheckDistanceCurrent = checkDistance;
+                _CheckDistanceCurrent = _CheckDistancePrev + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), 1);
             }
             catch (Exception ex)
             {
@@ -1988,8 +1985,6 @@ namespace Challenger
         {
             try
             {
-                double currentDistance = 0;
-
                 TrainingPoint tp = TrainingHelper.GetLastSavedDistance(SavedPoints);
                 double tpDistance = 0;
                 if (tp != null)
@@ -1999,9 +1994,7 @@ namespace Challenger
                 // Distance is the last saved progressive distance plus speed times the elapsed
                 // seconds, not the sum of coordinate gaps. For example, 2.0 km saved plus 27 km/h
                 // over 5 s gives about 2.0375 km, assuming GetDistance returns km.
-                currentDistance = tpDistance + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), seconds);
-
-                _CurrentDistanceA = currentDistance;
+                _CurrentDistanceA = tpDistance + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), seconds);
             }
             catch (Exception ex)
             {
@@ -2038,17 +2031,14 @@ namespace Challenger
                 if (_TrainingPoint != null && _TrainingPointCount > _TrainingPointShowingIndex)
                 {
                     double totSpeed = _TrainingPoint[0].Speed;
-                    double avgSpeed = 0;
                     if (_TrainingPointShowingIndex > 1)
                     {
                         for (int i = 1; i <= _TrainingPointShowingIndex; i++)
                         {
                             totSpeed = totSpeed + _TrainingPoint[i].Speed;//Gives some kind of avg speed                    
                         }
-                        avgSpeed = totSpeed / (_TrainingPointShowingIndex + 1);
-                        _CurrentAvgSpeedB = avgSpeed;
-                        double distanceB = _TrainingPoint[_TrainingPointShowingIndex].ProgressiveDistance;
-                        _CurrentDistanceB = distanceB;
+                        _CurrentAvgSpeedB = totSpeed / (_TrainingPointShowingIndex + 1);
+                        _CurrentDistanceB = _TrainingPoint[_TrainingPointShowingIndex].ProgressiveDistance;
                     }
                 }
                 else //Opponent finished, save my distance
@@ -2251,32 +2241,32 @@ namespace Challenger
                 addV = "V";
             }
 
-            int c = 0;
+            int heartRateInt = 0;
             if (_BLEDevice != null && _BLEDevice.LastHeartRate != null && _BLEDevice.LastHeartRate.Length > 1)
             {
                 _ShowKM = false;
 
                 // Byte 1 of the heart-rate payload is used as the BPM value, so a payload must
                 // have at least two bytes to be read.
-                c = Convert.ToInt32(_BLEDevice.LastHeartRate[1]);
+                heartRateInt = Convert.ToInt32(_BLEDevice.LastHeartRate[1]);
 
                 // Maximum heart rate is the coefficient minus the user's age, for example 220 - 40
                 // = 180. A reading of 135 is then 75%, which selects bpmV075.png in portrait or
                 // bpm075.png in landscape.
                 int hrMax = _BpmCoeff - _UserEta;
-                c = Convert.ToInt32((Convert.ToDouble(c) / hrMax) * 100);
+                heartRateInt = Convert.ToInt32((Convert.ToDouble(heartRateInt) / hrMax) * 100);
                 // Percentages under 31 show the 000 image and anything over 110 is capped. Image
                 // files therefore only need to exist for 0 and for 31 to 110.
-                if (c < 31)
+                if (heartRateInt < 31)
                 {
-                    c = 0;
+                    heartRateInt = 0;
                 }
-                else if (c > 110)
+                else if (heartRateInt > 110)
                 {
-                    c = 110;
+                    heartRateInt = 110;
                 }
 
-                _CurrentBPMImage.Source = ImageSource.FromFile(String.Format("bpm{0}{1}.png", addV, c.ToString().PadLeft(3, '0')));                
+                _CurrentBPMImage.Source = ImageSource.FromFile(String.Format("bpm{0}{1}.png", addV, heartRateInt.ToString().PadLeft(3, '0')));                
             }
             else
             {
@@ -2287,14 +2277,14 @@ namespace Challenger
             // example, 25.4 km/h selects kmhV025.png, or mhV025.png in miles.
             if (_ShowKM)
             {
-                int c2 = Convert.ToInt32(_CurrentSpeedA);
-                if (c2 < 0)
+                int speedInt = Convert.ToInt32(_CurrentSpeedA);
+                if (speedInt < 0)
                 {
-                    c2 = 0;
+                    speedInt = 0;
                 }
-                else if (c2 > 80)
+                else if (speedInt > 80)
                 {
-                    c2 = 80;
+                    speedInt = 80;
                 }
 
                 string imgKm = "kmh";
@@ -2303,12 +2293,12 @@ namespace Challenger
                     imgKm = "mh";
                 }
 
-                _CurrentBPMImage.Source = ImageSource.FromFile(String.Format("{0}{1}{2}.png", imgKm, addV, c2.ToString().PadLeft(3, '0')));
+                _CurrentBPMImage.Source = ImageSource.FromFile(String.Format("{0}{1}{2}.png", imgKm, addV, speedInt.ToString().PadLeft(3, '0')));
             }
 
             // _BPMRate stores the percentage of maximum, not raw BPM, and it is 0 when no
             // heart-rate data is present. This value is what SavePoint records.
-            _BPMRate = c;
+            _BPMRate = heartRateInt;
         }
 
         private void updateDuration()
@@ -2339,7 +2329,7 @@ namespace Challenger
                         mtr = 5280;
                     }
 
-                    bool itMustRun = DependencyService.Get<IAudio>().OtherAudioPlaying();    
+                    bool otherAudioPlaying = DependencyService.Get<IAudio>().OtherAudioPlaying();    
                     string s = string.Empty;
                     if (!_RunAlone)
                     {
@@ -2393,9 +2383,7 @@ namespace Challenger
                     }
                     else
                     {
-                        double avsp = 0;
-                        avsp = _CurrentAvgSpeedA;
-                        avsp = Math.Round(avsp, 1);
+                        double avsp = Math.Round(_CurrentAvgSpeedA, 1);
 
                         string km = AppResources.Km;
                         string vhm3 = AppResources.VocaleHelpMessageAlone3;
@@ -2429,14 +2417,14 @@ namespace Challenger
 
                     // Messages are spoken only when the chosen announcement type is "Km";
                     // otherwise the counter advances silently.
-                    if (!itMustRun && _VocalHelpOn && _VocalType == "Km" && !_IsTrialExpired && !_RunAlone)
+                    if (!otherAudioPlaying && _VocalHelpOn && _VocalType == "Km" && !_IsTrialExpired && !_RunAlone)
                     {
                         _LastSpeek = s;
                         DependencyService.Get<IAudio>().ActivateSession();
                         await CrossTextToSpeech.Current.Speak(s);
                         DependencyService.Get<IAudio>().DeActivateSession();
                     }
-                    else if (!itMustRun && _VocalHelpOn && _VocalType == "Km" && !_IsTrialExpired && _RunAlone)
+                    else if (!otherAudioPlaying && _VocalHelpOn && _VocalType == "Km" && !_IsTrialExpired && _RunAlone)
                     {
                         // The solo message is built with a leading newline so it splits into
                         // separate utterances, one for distance and one for average speed.
@@ -2479,7 +2467,7 @@ namespace Challenger
                         mtr = 5280;
                     }
 
-                    bool itMustRun = DependencyService.Get<IAudio>().OtherAudioPlaying();
+                    bool otherAudioPlaying = DependencyService.Get<IAudio>().OtherAudioPlaying();
 
                     string s = string.Empty;
                     if (!_RunAlone)
@@ -2532,9 +2520,7 @@ namespace Challenger
                     }
                     else
                     {
-                        double avsp = 0;
-                        avsp = _CurrentAvgSpeedA;
-                        avsp = Math.Round(avsp, 1);
+                        double avsp = Math.Round(_CurrentAvgSpeedA, 1);
 
                         string km = AppResources.Km;
                         string vhm3 = AppResources.VocaleHelpMessageAlone3;
@@ -2566,14 +2552,14 @@ namespace Challenger
                     _VocalHelpMinutesCounter = (int)cMin;
                     // Minute announcements are spoken only when the stored type equals the
                     // localized "Minutes" text set in the constructor.
-                    if (!itMustRun && _VocalHelpOn && _VocalType == AppResources.Minutes && !_RunAlone && !_IsTrialExpired)
+                    if (!otherAudioPlaying && _VocalHelpOn && _VocalType == AppResources.Minutes && !_RunAlone && !_IsTrialExpired)
                     {
                         _LastSpeek = s;
                         DependencyService.Get<IAudio>().ActivateSession();
                         await CrossTextToSpeech.Current.Speak(s);
                         DependencyService.Get<IAudio>().DeActivateSession();
                     }
-                    else if (!itMustRun && _VocalHelpOn && _VocalType == AppResources.Minutes && _RunAlone && !_IsTrialExpired)
+                    else if (!otherAudioPlaying && _VocalHelpOn && _VocalType == AppResources.Minutes && _RunAlone && !_IsTrialExpired)
                     {
                         string[] els = s.Split('\n');
                         for (int i = 0; i < els.Length; i++)

@@ -466,7 +466,7 @@ namespace Challenger
 					{
 						string email = username.Text;
 						string hashedPwd = DatabaseHelper.MD5Hash(pwd.Text);
-                        int ok = 0;
+                        int serverError = 0;
 
                         IUserInfo info;
 
@@ -494,10 +494,10 @@ namespace Challenger
                         }
                         catch
                         {
-                            ok = 1;
+                            serverError = 1;
                         }
 
-                        if (ok == 1) { 
+                        if (serverError == 1) { 
                         await DisplayAlert(AppResources.ErrorTitle, AppResources.ServerError, "OK");
                         return;
                         }

@@ -87,8 +87,7 @@ namespace Challenger
 
 					Position PositionStart = new Position (savedPoints [0].Latitude, savedPoints [0].Longitude);
 					Position PositionStop = new Position (savedPoints [savedPoints.Count-1].Latitude, savedPoints [savedPoints.Count-1].Longitude);
-					IList<Position> lstPos = new List<Position>();
-					lstPos = polyline.Positions;
+					IList<Position> lstPos = polyline.Positions;
 					_Map.MoveToRegion (MapSpan.FromPositions (lstPos), false);
 				}
 			} else { // Challenge Complete

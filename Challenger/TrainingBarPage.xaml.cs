@@ -40,8 +40,8 @@ namespace Challenger
         private Label lblSpeedB;
         private Label lblAvPaceA;
         private Label lblAvPaceB;
-        private Label lblHeartRateA;
-        private Label lblHeartRateB;
+        private Label lblAvSpeedA;
+        private Label lblAvSpeedB;
         private Label lblHeartRatePercA;
         private Label lblHeartRatePercB;
         private Label lblDurationA;
@@ -328,7 +328,7 @@ namespace Challenger
 
                 myAvgPace = LayoutHelper.GetFormattedMinute(myAvgPace);
 
-                string myHeartHate = (_TrainingStat == null) ? "0" : LayoutHelper.GetFormattedKmTeltalioManner(_TrainingStat.AvSpeed.ToString());
+                string myAvSpeed = (_TrainingStat == null) ? "0" : LayoutHelper.GetFormattedKmTeltalioManner(_TrainingStat.AvSpeed.ToString());
                 string myDuration = (_TrainingStat == null) ? "0:00:00" : _TrainingStat.TotalTime.ToString();
                 myDuration = LayoutHelper.GetFormattedDuration(myDuration);
 
@@ -367,12 +367,12 @@ namespace Challenger
                     lblAvPaceB.Text = myAvgPace;
                 }
 
-                lblHeartRateA = LayoutHelper.CreateLabel("0", 0, Color.White);
-                lblHeartRateB = LayoutHelper.CreateLabel("0", 0, Color.White);
+                lblAvSpeedA = LayoutHelper.CreateLabel("0", 0, Color.White);
+                lblAvSpeedB = LayoutHelper.CreateLabel("0", 0, Color.White);
 
                 if (_TrainingPoint != null && _TrainingPointShowingIndex >= _TrainingPointCount)
                 {
-                    lblHeartRateB.Text = myHeartHate;
+                    lblAvSpeedB.Text = myAvSpeed;
                 }
 
 
@@ -405,7 +405,7 @@ namespace Challenger
                 string _UserLabel = AppResources.UserLabel;
 
                 Label lblMeUser = LayoutHelper.CreateLabel("You", 0, Color.White);
-                Label lblOppUser = LayoutHelper.CreateLabel(string.Format("You\n{0}", new Object[1] { DateTime.Now.ToLocalTime().ToString("d") }), 0, Color.White);
+                Label lblOppUser = LayoutHelper.CreateLabel(string.Format("You\n{0}", DateTime.Now.ToLocalTime().ToString("d")), 0, Color.White);
                 string lblOppUserDate = string.Empty;
 
 
@@ -757,7 +757,7 @@ namespace Challenger
 
                 // The elapsed seconds and the replay index are persisted on every pause, so a
                 // resumed or reopened training continues from the same point.
-                DatabaseHelper.StopTraining(_MyTrainingId, Convert.ToInt32(_CurrentTotalSecondsA));
+                DatabaseHelper.StopTraining(_MyTrainingId, _CurrentTotalSecondsA);
 
                 DatabaseHelper.SaveLastTrainingPointShowingIndex(_MyTrainingId, _TrainingPointShowingIndex);
 
@@ -1104,14 +1104,10 @@ namespace Challenger
             {
                 _CheckDistancePrev = _CheckDistanceCurrent;
 
-                double distance = 0;
-
                 // The check distance advances by the distance covered at the reported speed over a
                 // fixed one-second interval, whatever the real gap between fixes. It only has to
                 // change for auto-resume to notice movement.
-                distance = _CheckDistancePrev + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), 1);
-
-                _CheckDistanceCurrent = distance;
+                _CheckDistanceCurrent = _CheckDistancePrev + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), 1);
 
 
 
@@ -1144,7 +1140,7 @@ namespace Challenger
 
             LayoutHelper.UpdateLabel(ref lblAvPaceA, LayoutHelper.GetAvgPaceA(_MyTrainingId, myDistance, _CurrentTotalSecondsA, ref _CurrentAvgPaceA));
 
-            LayoutHelper.UpdateLabel(ref lblHeartRateA, LayoutHelper.GetFormattedKmTeltalioManner(_CurrentAvgSpeedA.ToString()));
+            LayoutHelper.UpdateLabel(ref lblAvSpeedA, LayoutHelper.GetFormattedKmTeltalioManner(_CurrentAvgSpeedA.ToString()));
 
             // The bar is driven by the km value, because _Distance, the target, is in km too.
             updateBox(_CurrentDistanceA, ref boxInside1);
@@ -1248,7 +1244,7 @@ namespace Challenger
                     // onward. Before that, only speed and the last AvgSpeed are shown.
                     if (_TrainingPointShowingIndex > 1)
                     {
-                        double avgDistance = 0;
+                        double distanceB = 0;
 
                         // The average covers points 0 through the current index inclusive, so the
                         // divisor is index + 1. For example, speeds 10, 12 and 14 at index 2 give
@@ -1264,9 +1260,9 @@ namespace Challenger
 
                         // The rival distance is the progressive distance stored on the replayed
                         // point and is kept in km. Only the label is converted to miles.
-                        avgDistance = _TrainingPoint[_TrainingPointShowingIndex].ProgressiveDistance;
+                        distanceB = _TrainingPoint[_TrainingPointShowingIndex].ProgressiveDistance;
 
-                        _CurrentDistanceB = avgDistance;
+                        _CurrentDistanceB = distanceB;
 
                         double myDistance = _CurrentDistanceB;
 
@@ -1279,7 +1275,7 @@ namespace Challenger
 
                         // The bar is driven by the km value, because _Distance, the target, is in
                         // km too.
-                        updateBox(avgDistance, ref boxInside2);
+                        updateBox(distanceB, ref boxInside2);
 
                         var avgPace = LayoutHelper.GetAvgPaceB(_MyTrainingRun, _TrainingRun, myDistance, _CurrentTotalSecondsA);
                         if (!string.IsNullOrEmpty(avgPace))
@@ -1297,7 +1293,7 @@ namespace Challenger
 
                     LayoutHelper.UpdateLabel(ref lblSpeedB, LayoutHelper.GetFormattedKm(mySpeed.ToString(), "N1"));
 
-                    LayoutHelper.UpdateLabel(ref lblHeartRateB, LayoutHelper.GetFormattedKmTeltalioManner(AvgSpeed.ToString()));
+                    LayoutHelper.UpdateLabel(ref lblAvSpeedB, LayoutHelper.GetFormattedKmTeltalioManner(AvgSpeed.ToString()));
 
 
                 }
@@ -1363,7 +1359,7 @@ namespace Challenger
                 lblDurationB.TextColor = newColor;
                 lblDistanceB.TextColor = newColor;
                 lblSpeedB.TextColor = newColor;
-                lblHeartRateB.TextColor = newColor;
+                lblAvSpeedB.TextColor = newColor;
                 lblAvPaceB.TextColor = newColor;
                 lblKcalB.TextColor = newColor;
 
@@ -1653,8 +1649,6 @@ namespace Challenger
             try
             {
 
-                double distance = 0;
-
                 TrainingPoint lastSavedDistance = TrainingHelper.GetLastSavedDistance(SavedPoints);
 
                 double prevSavedDistance = 0;
@@ -1667,9 +1661,7 @@ namespace Challenger
                 // The total distance is the last saved progressive distance plus speed times
                 // elapsed seconds, not a sum of fix-to-fix hops. For example, 2.0 km saved plus 10
                 // km/h for 5 s gives about 2.014 km.
-                distance = prevSavedDistance + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), seconds);
-
-                _CurrentDistanceA = distance;
+                _CurrentDistanceA = prevSavedDistance + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), seconds);
 
 
             }   

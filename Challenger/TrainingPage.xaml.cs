@@ -41,7 +41,7 @@ namespace Challenger
         float _Distance = 0;
         long _MyTrainingId = 0;
         bool _TrainingIsStarted = false;
-        Label lblDistanceA, lblDistanceB, lblSpeedA, lblSpeedB, lblAvPaceA, lblAvPaceB, lblHeartRateA, lblHeartRateB;
+        Label lblDistanceA, lblDistanceB, lblSpeedA, lblSpeedB, lblAvPaceA, lblAvPaceB, lblAvSpeedA, lblAvSpeedB;
         Label lblDurationA, lblDurationB, lblKcalA, lblKcalB;
         Position _LastCircleAPosition, _LastCircleBPosition;
         StackLayout _sl, _panel;
@@ -495,7 +495,7 @@ namespace Challenger
                 string avgPace = (_TrainingStat == null ? "00:00" : _TrainingStat.AvPace.ToString());
                 avgPace = LayoutHelper.GetFormattedMinute(avgPace);
 
-                // Bpm
+                // Average speed
                 string avgSpeed = (_TrainingStat == null ? "0" : LayoutHelper.GetFormattedKmTeltalioManner(_TrainingStat.AvSpeed.ToString(), false));
 
                 //duration
@@ -564,13 +564,13 @@ namespace Challenger
                     }
                 }
 
-                lblHeartRateA = LayoutHelper.CreateLabel("0");
-                lblHeartRateB = LayoutHelper.CreateLabel("0");
+                lblAvSpeedA = LayoutHelper.CreateLabel("0");
+                lblAvSpeedB = LayoutHelper.CreateLabel("0");
                 if (_TrainingPoint != null)
                 {
                     if (_TrainingPointShowingIndex >= _TrainingPointCount)
                     {
-                        lblHeartRateB.Text = avgSpeed;
+                        lblAvSpeedB.Text = avgSpeed;
                     }
                 }
 
@@ -651,7 +651,7 @@ namespace Challenger
                 LayoutHelper.AddChildrenToGrid(ref bodyGrid, contRow++, ref lblSpeedA, speedLabel, ref lblSpeedB, sideColor);
                 if (_TrainingType == "Biking")
                 {
-                    LayoutHelper.AddChildrenToGrid(ref bodyGrid, contRow++, ref lblHeartRateA, avgSpeedLabel, ref lblHeartRateB, sideColor);
+                    LayoutHelper.AddChildrenToGrid(ref bodyGrid, contRow++, ref lblAvSpeedA, avgSpeedLabel, ref lblAvSpeedB, sideColor);
                 }
                 else
                 {
@@ -984,19 +984,19 @@ namespace Challenger
         {
             try
             {
-                Grid label = sender as Grid;
-                if (label == null || label.Children.Count == 0)
+                Grid tappedGrid = sender as Grid;
+                if (tappedGrid == null || tappedGrid.Children.Count == 0)
                 {
                     return;
                 }
 
-                Image imageSource = label.Children[0] as Image;
-                if (imageSource == null)
+                Image tappedImage = tappedGrid.Children[0] as Image;
+                if (tappedImage == null)
                 {
                     return;
                 }
 
-                FileImageSource ims = imageSource.Source as FileImageSource;
+                FileImageSource ims = tappedImage.Source as FileImageSource;
                 if (ims == null)
                 {
                     return;
@@ -1384,7 +1384,7 @@ namespace Challenger
 
                 // The elapsed seconds and the ghost's index are persisted on every stop, which is
                 // what a later resume reads back.
-                DatabaseHelper.StopTraining(_MyTrainingId, Convert.ToInt32(_CurrentTotalSecondsA));
+                DatabaseHelper.StopTraining(_MyTrainingId, _CurrentTotalSecondsA);
                 DatabaseHelper.SaveLastTrainingPointShowingIndex(_MyTrainingId, _TrainingPointShowingIndex);
 
                 if (!DependencyService.Get<IAudio>().OtherAudioPlaying() && _VocalHelpOn && _CurrentTotalSecondsA > 0 && !mute && !_LastSpeek.Equals(AppResources.VocaleHelpPause))
@@ -1427,7 +1427,6 @@ namespace Challenger
                     // Before that, avSpeed stays 0 and the average label shows 0.
                     if (_TrainingPointShowingIndex > 1)
                     {
-                        double distanceB = 0;
                         for (var i = 1; i <= _TrainingPointShowingIndex; i++)
                         {
                             totalSpeed = totalSpeed + _TrainingPoint[i].Speed;
@@ -1438,8 +1437,7 @@ namespace Challenger
                         avSpeed = totalSpeed / (_TrainingPointShowingIndex + 1);
                         _CurrentAvgSpeedB = avSpeed;
 
-                        distanceB = _TrainingPoint[_TrainingPointShowingIndex].ProgressiveDistance;
-                        _CurrentDistanceB = distanceB;
+                        _CurrentDistanceB = _TrainingPoint[_TrainingPointShowingIndex].ProgressiveDistance;
                         double ddistanceB = _CurrentDistanceB;
                         if (_UM == "Mi")
                         {
@@ -1460,7 +1458,7 @@ namespace Challenger
                         speed = speed * 0.621371;
                     }
                     LayoutHelper.UpdateLabel(ref lblSpeedB, LayoutHelper.GetFormattedKm(speed.ToString(), "N1", false));
-                    LayoutHelper.UpdateLabel(ref lblHeartRateB, LayoutHelper.GetFormattedKmTeltalioManner(avSpeed.ToString(), false));
+                    LayoutHelper.UpdateLabel(ref lblAvSpeedB, LayoutHelper.GetFormattedKmTeltalioManner(avSpeed.ToString(), false));
                 }
                 else if (_TrainingPoint != null && _TrainingPointShowingIndex >= _TrainingPointCount && !_DistanceFreezed && _CurrentAvgSpeedB > 0)
                 {
@@ -1517,7 +1515,7 @@ namespace Challenger
                 lblDurationB.TextColor = oppoLabelColor;
                 lblDistanceB.TextColor = oppoLabelColor;
                 lblSpeedB.TextColor = oppoLabelColor;
-                lblHeartRateB.TextColor = oppoLabelColor;
+                lblAvSpeedB.TextColor = oppoLabelColor;
                 lblAvPaceB.TextColor = oppoLabelColor;
                 lblKcalB.TextColor = oppoLabelColor;
             }
@@ -1655,10 +1653,8 @@ namespace Challenger
             {
                 _CheckDistancePrev = _CheckDistanceCurrent;
 
-                double currDistance = 0;
                 //divide speed to have walking distance: walk speed compared to activity type
-                currDistance = _CheckDistancePrev + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), 1);
-                _CheckDistanceCurrent = currDistance;
+                _CheckDistanceCurrent = _CheckDistancePrev + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), 1);
             }
             catch (Exception ex)
             {
@@ -1683,7 +1679,7 @@ namespace Challenger
             LayoutHelper.UpdateLabel(ref lblSpeedA, LayoutHelper.GetFormattedKm(_CurrentSpeedA.ToString(), "N1", false));
             // GetAvgPaceA also writes the current pace back into _CurrentAvgPaceA by reference.
             LayoutHelper.UpdateLabel(ref lblAvPaceA, LayoutHelper.GetAvgPaceA(_MyTrainingId, distA, _CurrentTotalSecondsA, ref _CurrentAvgPaceA));
-            LayoutHelper.UpdateLabel(ref lblHeartRateA, LayoutHelper.GetFormattedKmTeltalioManner(_CurrentAvgSpeedA.ToString(), false));
+            LayoutHelper.UpdateLabel(ref lblAvSpeedA, LayoutHelper.GetFormattedKmTeltalioManner(_CurrentAvgSpeedA.ToString(), false));
 
             LayoutHelper.UpdateButtons(ref _StopButton, ref _StartStopIcon, _TrainingIsStarted);
         }
@@ -1777,7 +1773,6 @@ namespace Challenger
         {
             try
             {
-                long guest = _MyTrainingId;
                 double current = _CurrentDistanceB;
                 List<TrainingPoint> currentTrainingPoints = SavedPoints;
                 // The trailing player's distance is looked up in the leading player's track. This
@@ -1896,9 +1891,7 @@ namespace Challenger
                     }
                     else
                     {
-                        double avSpeed = 0;
-                        avSpeed = _CurrentAvgSpeedA;
-                        avSpeed = Math.Round(avSpeed, 1);
+                        double avSpeed = Math.Round(_CurrentAvgSpeedA, 1);
                         string um = AppResources.Km;
                         string pum = AppResources.PerKm;
                         string km3 = AppResources.VocaleHelpMessageAlone3;
@@ -2035,8 +2028,7 @@ namespace Challenger
                     }
                     else
                     {
-                        double avSpeed = 0; avSpeed = _CurrentAvgSpeedA;
-                        avSpeed = Math.Round(avSpeed, 1);
+                        double avSpeed = Math.Round(_CurrentAvgSpeedA, 1);
                         string um = AppResources.Km;
                         string pum = AppResources.PerKm;
                         string km3 = AppResources.VocaleHelpMessageAlone3;
@@ -2131,8 +2123,6 @@ namespace Challenger
         {
             try
             {
-                double dd = 0;
-
                 TrainingPoint tp = TrainingHelper.GetLastSavedDistance(SavedPoints);
                 double distanceCalc = 0;
                 if (tp != null)
@@ -2141,9 +2131,7 @@ namespace Challenger
                 }
 
                 //divide speed to have walking distance: walk speed compared to activity type
-                dd = distanceCalc + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), seconds);
-
-                _CurrentDistanceA = dd;
+                _CurrentDistanceA = distanceCalc + LocationHelper.GetDistance(LocationHelper.ConvertSpeedToKmh(float.Parse(position.Speed.ToString())), seconds);
             }
             catch (Exception ex)
             {

@@ -233,7 +233,7 @@ namespace Challenger
                 };
                 // The indicator follows the page's own IsBusy, so setting IsBusy on this page
                 // shows or hides it.
-                busyIndicator.SetBinding(ActivityIndicator.IsVisibleProperty, "IsBusy", BindingMode.Default, null, null);
+                busyIndicator.SetBinding(ActivityIndicator.IsVisibleProperty, "IsBusy");
                 busyIndicator.BindingContext = this;
 
                 sl.Children.Add(busyIndicator);
@@ -324,8 +324,7 @@ namespace Challenger
 
             // Measured before the grid is rebuilt so the view can be put back at the same offset
             // afterwards, instead of jumping to the top.
-            double currentHeight = 0;
-            currentHeight = (trainingGrid.ContentSize.Height - trainingGrid.Height);
+            double currentHeight = trainingGrid.ContentSize.Height - trainingGrid.Height;
 
             LayoutHelper.GetTrainingChoiseGrid(_Res, _OpponentType, newStartIndex, 15, ref trainingGrid, _TrainingType);
             trainingGrid.ScrollToAsync(0, currentHeight, false);
